@@ -1,0 +1,1031 @@
+using System;
+using System.Windows.Forms;
+
+partial class Module1
+{
+    internal static unsafe void bid(CBaseline4MarkGeomDlg* dialog, CDataExchange* pDX)
+    {
+        DDX_Text(pDX, 1061, (ATL.ax*)((nint)dialog + 148));
+        DDX_Text(pDX, 1047, (int*)((nint)dialog + 248));
+        DDX_Text(pDX, 1052, (int*)((nint)dialog + 252));
+        DDX_Text(pDX, 1046, (int*)((nint)dialog + 256));
+        DDX_Text(pDX, 1040, (int*)((nint)dialog + 260));
+        DDX_Text(pDX, 1041, (int*)((nint)dialog + 264));
+        DDX_Text(pDX, 1043, (int*)((nint)dialog + 268));
+        DDX_Text(pDX, 1057, (int*)((nint)dialog + 272));
+        DDX_Text(pDX, 1058, (int*)((nint)dialog + 276));
+        DDX_Text(pDX, 1059, (int*)((nint)dialog + 280));
+        DDX_Text(pDX, 1065, (int*)((nint)dialog + 284));
+        DDX_Text(pDX, 1124, (int*)((nint)dialog + 288));
+        DDX_Text(pDX, 1075, (int*)((nint)dialog + 292));
+        double* error23, distance23, error13, distance13, error12, distance12, error3, distance3, error2, distance2, error1;
+        double* distance1 = (double*)((nint)dialog + 152);
+        DDX_Meters(pDX, 1060, distance1, (eMode)0);
+        // The flag at offset 328 gates every range and standard-error check in this exchange. bik
+        // clears it and bil sets it before calling cmb, so only the bil path validates the
+        // entries.
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance1, bih(dialog, 1), bii(dialog, 1));
+        }
+        error1 = (double*)((nint)dialog + 200);
+        DDX_StdError(pDX, 1062, error1);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error1);
+        }
+        distance2 = (double*)((nint)dialog + 160);
+        DDX_Meters(pDX, 1066, distance2, (eMode)0);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance2, bih(dialog, 2), bii(dialog, 2));
+        }
+        error2 = (double*)((nint)dialog + 208);
+        DDX_StdError(pDX, 1122, error2);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error2);
+        }
+        distance3 = (double*)((nint)dialog + 168);
+        DDX_Meters(pDX, 1071, distance3, (eMode)0);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance3, bih(dialog, 3), bii(dialog, 3));
+        }
+        error3 = (double*)((nint)dialog + 216);
+        DDX_StdError(pDX, 1073, error3);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error3);
+        }
+        distance12 = (double*)((nint)dialog + 176);
+        DDX_Meters(pDX, 1097, distance12, (eMode)0);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance12, bih(dialog, 12), bii(dialog, 12));
+        }
+        error12 = (double*)((nint)dialog + 224);
+        DDX_StdError(pDX, 1119, error12);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error12);
+        }
+        distance13 = (double*)((nint)dialog + 184);
+        DDX_Meters(pDX, 1106, distance13, (eMode)0);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance13, bih(dialog, 13), bii(dialog, 13));
+        }
+        error13 = (double*)((nint)dialog + 232);
+        DDX_StdError(pDX, 1112, error13);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error13);
+        }
+        distance23 = (double*)((nint)dialog + 192);
+        DDX_Meters(pDX, 1108, distance23, (eMode)0);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance23, bih(dialog, 23), bii(dialog, 23));
+        }
+        error23 = (double*)((nint)dialog + 240);
+        DDX_StdError(pDX, 1114, error23);
+        if (*(byte*)((nint)dialog + 328) != 0)
+        {
+            DDV_StdError(pDX, *error23);
+        }
+    }
+
+    internal static unsafe AFX_MSGMAP* bie(CBaseline4MarkGeomDlg* dialog)
+    {
+        return bif();
+    }
+
+    internal static unsafe void bik(CBaseline4MarkGeomDlg* dialog)
+    {
+        *(sbyte*)((nint)dialog + 328) = 0;
+        // The flag has to be written before cmb runs, because the exchange reads it. cma is
+        // reached only when cmb returns non-zero.
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 7);
+        }
+    }
+
+    internal static unsafe void bil(CBaseline4MarkGeomDlg* dialog)
+    {
+        *(sbyte*)((nint)dialog + 328) = 1;
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 8);
+        }
+    }
+
+    internal static unsafe int bin(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
+    {
+        return bin(dialog, (ushort)nIDTemplate, pParentWnd);
+    }
+
+    internal static unsafe void bio(CWnd* window)
+    {
+        EnableWindow(*(int*)((nint)window + 32), 1);
+    }
+
+    internal static unsafe void bip(CWnd* window)
+    {
+        EnableWindow(*(int*)((nint)window + 32), 0);
+    }
+
+    internal static unsafe void biq(CObject* obj, CDumpContext* dc)
+    {
+    }
+
+    internal static unsafe void bir(CObject* obj)
+    {
+    }
+
+    internal static unsafe void bis(CObject* obj, CArchive* ar)
+    {
+    }
+
+    /// <summary>
+    /// Raises _X to an integer power by repeated squaring, reading the exponent's bits from the
+    /// lowest up. A negative _Y uses its magnitude and returns the reciprocal, so bit(2, -3) = 1 /
+    /// 8 = 0.125. A _Y of 0 gives 1 for any _X, including 0.
+    /// </summary>
+    internal static double bit(double _X, int _Y)
+    {
+        uint exponent;
+
+        if (_Y >= 0)
+        {
+            exponent = (uint)_Y;
+        }
+        else
+        {
+            // For int.MinValue the negation wraps to itself, but the uint cast still yields
+            // 2147483648, which is the correct magnitude.
+            exponent = (uint)(-_Y);
+        }
+
+        double result = 1d;
+
+        while (true)
+        {
+            if ((exponent & 1u) != 0u)
+            {
+                result = result * _X;
+            }
+
+            exponent >>= 1;
+            if (exponent == 0u)
+            {
+                break;
+            }
+
+            _X = _X * _X;
+        }
+
+        double value;
+        if (_Y < 0)
+        {
+            value = 1d / result;
+        }
+        else
+        {
+            value = result;
+        }
+
+        return value;
+    }
+
+    internal static double pow(double _X, int _Y)
+    {
+        return Module1.bit(_X, _Y);
+    }
+
+    internal static unsafe int biu(CWnd* window, uint message, uint wParam, int lParam)
+    {
+        return SendMessageA(*(int*)((nint)window + 32), message, wParam, lParam);
+    }
+
+    internal static unsafe void bix(CWnd* window, CDataExchange* pDX)
+    {
+    }
+
+    internal static unsafe AFX_MSGMAP* bjc(CBaseline4MarkStaDlg* dialog)
+    {
+        return bjd();
+    }
+
+    /// <summary>
+    /// Worked example with mark1 = 20, mark2 = 50 and values 100, 110, 130 at offsets 184, 192,
+    /// 200. atMark 20 gives 100 - 3.6 = 96.4. atMark 50 gives 0.5 * 50 + 100 - 3.5 = 121.5. Any
+    /// other atMark uses the steeper slope, here 0.6. A mark1 or mark2 of zero divides by zero.
+    /// </summary>
+    internal static unsafe double bjf(CBaseline4MarkStaDlg* dialog, int atMark)
+    {
+        int mark1 = *(int*)((nint)dialog + 172);
+        if (atMark == mark1)
+        {
+            return *(double*)((nint)dialog + 184) - (double)atMark * 0.18;
+        }
+
+        double slope2, slope1;
+
+        int mark2 = *(int*)((nint)dialog + 176);
+        if (atMark == mark2)
+        {
+            return (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / (double)mark1 * (double)atMark + *(double*)((nint)dialog + 184) - 3.5;
+        }
+
+        slope1 = (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / (double)mark1;
+        slope2 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 184)) / (double)mark2;
+        if (slope1 > slope2)
+        {
+            return (double)atMark * slope1 + *(double*)((nint)dialog + 184) - 3.5;
+        }
+
+        return (double)atMark * slope2 + *(double*)((nint)dialog + 184) - 3.5;
+    }
+
+    /// <summary>
+    /// With the same values, atMark 20 gives 20 * 0.12 + 100 = 102.4. Any atMark other than mark1
+    /// or mark2 falls to the third mark at offset 180 and the value at 200, whatever atMark is.
+    /// </summary>
+    internal static unsafe double bjg(CBaseline4MarkStaDlg* dialog, int atMark)
+    {
+        int mark2;
+        int mark1 = *(int*)((nint)dialog + 172);
+        if (atMark == mark1)
+        {
+            return (double)mark1 * 0.12 + *(double*)((nint)dialog + 184);
+        }
+
+        mark2 = *(int*)((nint)dialog + 176);
+        if (atMark == mark2)
+        {
+            return (double)(mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 192);
+        }
+
+        return (double)(*(int*)((nint)dialog + 180) - mark2) * 0.12 + *(double*)((nint)dialog + 200);
+    }
+
+    internal static unsafe uint bjh(CBaseline4MarkStaDlg* dialog, uint station)
+    {
+        // For example, station 0 gives ceil(51.84) = 52, station 1 gives ceil(149.2992) = 150, and
+        // station 2 gives ceil(429.98...) = 430. A station above int.MaxValue turns negative on
+        // the cast, and bit then returns a reciprocal.
+        return (uint)System.Math.Ceiling(Module1.bit(2.88, (int)station) * 51.84);
+    }
+
+    internal static unsafe void bji(CBaseline4MarkStaDlg* dialog)
+    {
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 3);
+        }
+    }
+
+    internal static unsafe __POSITION* bjk(bd* list)
+    {
+        int position = 0;
+        // Returns a null position for an empty list and -1 (all bits set) otherwise. The value
+        // only marks the list as non-empty and is not an element address.
+        if (*(int*)((nint)list + 12) != 0)
+        {
+            position = ~position;
+        }
+
+        return (__POSITION*)position;
+    }
+
+    internal static void bjo(int hr)
+    {
+        // This single HRESULT becomes a memory exception and every other value becomes an OLE
+        // exception. blg and blh pass the same value when malloc fails.
+        if (hr == -2147024882)
+        {
+            AfxThrowMemoryException();
+        }
+
+        AfxThrowOleException(hr);
+    }
+
+    internal static unsafe void bjs(CBaseline5MarkGeomDlg* dialog, CDataExchange* pDX)
+    {
+        DDX_Text(pDX, 1061, (ATL.ax*)((nint)dialog + 148));
+        DDX_Text(pDX, 1057, (int*)((nint)dialog + 312));
+        DDX_Text(pDX, 1058, (int*)((nint)dialog + 316));
+        DDX_Text(pDX, 1059, (int*)((nint)dialog + 320));
+        DDX_Text(pDX, 1080, (int*)((nint)dialog + 324));
+        DDX_Text(pDX, 1040, (int*)((nint)dialog + 328));
+        DDX_Text(pDX, 1041, (int*)((nint)dialog + 332));
+        DDX_Text(pDX, 1042, (int*)((nint)dialog + 336));
+        DDX_Text(pDX, 1043, (int*)((nint)dialog + 340));
+        DDX_Text(pDX, 1044, (int*)((nint)dialog + 344));
+        DDX_Text(pDX, 1045, (int*)((nint)dialog + 348));
+        DDX_Text(pDX, 1065, (int*)((nint)dialog + 352));
+        DDX_Text(pDX, 1124, (int*)((nint)dialog + 356));
+        DDX_Text(pDX, 1075, (int*)((nint)dialog + 360));
+        DDX_Text(pDX, 1087, (int*)((nint)dialog + 364));
+        DDX_Text(pDX, 1046, (int*)((nint)dialog + 368));
+        DDX_Text(pDX, 1047, (int*)((nint)dialog + 372));
+        DDX_Text(pDX, 1048, (int*)((nint)dialog + 376));
+        DDX_Text(pDX, 1052, (int*)((nint)dialog + 380));
+        DDX_Text(pDX, 1050, (int*)((nint)dialog + 384));
+        DDX_Text(pDX, 1051, (int*)((nint)dialog + 388));
+        double* error34, distance34, error24, distance24, error23, distance23, error14, distance14, error13, distance13, error12, distance12, error4, distance4, error3, distance3, error2, distance2, error1;
+        double* distance1 = (double*)((nint)dialog + 152);
+        DDX_Meters(pDX, 1060, distance1, (eMode)0);
+        // The flag at offset 432 gates every check below in the same way. bjz clears it and bka
+        // sets it before calling cmb.
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance1, bjw(dialog, 1), bjx(dialog, 1));
+        }
+        error1 = (double*)((nint)dialog + 232);
+        DDX_StdError(pDX, 1062, error1);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error1);
+        }
+        distance2 = (double*)((nint)dialog + 160);
+        DDX_Meters(pDX, 1066, distance2, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance2, bjw(dialog, 2), bjx(dialog, 2));
+        }
+        error2 = (double*)((nint)dialog + 240);
+        DDX_StdError(pDX, 1122, error2);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error2);
+        }
+        distance3 = (double*)((nint)dialog + 168);
+        DDX_Meters(pDX, 1071, distance3, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance3, bjw(dialog, 3), bjx(dialog, 3));
+        }
+        error3 = (double*)((nint)dialog + 248);
+        DDX_StdError(pDX, 1073, error3);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error3);
+        }
+        distance4 = (double*)((nint)dialog + 176);
+        DDX_Meters(pDX, 1083, distance4, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance4, bjw(dialog, 4), bjx(dialog, 4));
+        }
+        error4 = (double*)((nint)dialog + 256);
+        DDX_StdError(pDX, 1085, error4);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error4);
+        }
+        distance12 = (double*)((nint)dialog + 184);
+        DDX_Meters(pDX, 1097, distance12, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance12, bjw(dialog, 12), bjx(dialog, 12));
+        }
+        error12 = (double*)((nint)dialog + 264);
+        DDX_StdError(pDX, 1119, error12);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error12);
+        }
+        distance13 = (double*)((nint)dialog + 192);
+        DDX_Meters(pDX, 1106, distance13, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance13, bjw(dialog, 13), bjx(dialog, 13));
+        }
+        error13 = (double*)((nint)dialog + 272);
+        DDX_StdError(pDX, 1112, error13);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error13);
+        }
+        distance14 = (double*)((nint)dialog + 200);
+        DDX_Meters(pDX, 1105, distance14, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance14, bjw(dialog, 14), bjx(dialog, 14));
+        }
+        error14 = (double*)((nint)dialog + 280);
+        DDX_StdError(pDX, 1117, error14);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error14);
+        }
+        distance23 = (double*)((nint)dialog + 208);
+        DDX_Meters(pDX, 1108, distance23, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance23, bjw(dialog, 23), bjx(dialog, 23));
+        }
+        error23 = (double*)((nint)dialog + 288);
+        DDX_StdError(pDX, 1114, error23);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error23);
+        }
+        distance24 = (double*)((nint)dialog + 216);
+        DDX_Meters(pDX, 1109, distance24, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance24, bjw(dialog, 24), bjx(dialog, 24));
+        }
+        error24 = (double*)((nint)dialog + 296);
+        DDX_StdError(pDX, 1115, error24);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error24);
+        }
+        distance34 = (double*)((nint)dialog + 224);
+        DDX_Meters(pDX, 1169, distance34, (eMode)0);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_MinMaxMeters(pDX, distance34, bjw(dialog, 34), bjx(dialog, 34));
+        }
+        error34 = (double*)((nint)dialog + 304);
+        DDX_StdError(pDX, 1116, error34);
+        if (*(byte*)((nint)dialog + 432) != 0)
+        {
+            DDV_StdError(pDX, *error34);
+        }
+    }
+
+    internal static unsafe AFX_MSGMAP* bjt(CBaseline5MarkGeomDlg* dialog)
+    {
+        return bju();
+    }
+
+    internal static unsafe void bjz(CBaseline5MarkGeomDlg* dialog)
+    {
+        *(sbyte*)((nint)dialog + 432) = 0;
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 7);
+        }
+    }
+
+    internal static unsafe void bka(CBaseline5MarkGeomDlg* dialog)
+    {
+        *(sbyte*)((nint)dialog + 432) = 1;
+        // The flag is set before cmb so the exchange applies the range and standard-error checks.
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 8);
+        }
+    }
+
+    internal static unsafe AFX_MSGMAP* bkg(CBaseline5MarkStaDlg* dialog)
+    {
+        return bkh();
+    }
+
+    /// <summary>
+    /// Five-mark form of bjf: 0.12 per unit at the first mark and 2.5 subtracted elsewhere. At
+    /// mark3 only the first two slopes compete; past it the largest of the three is used.
+    /// </summary>
+    internal static unsafe double bkj(CBaseline5MarkStaDlg* dialog, int atMark)
+    {
+        int mark1 = *(int*)((nint)dialog + 172);
+        if (atMark == mark1)
+        {
+            return *(double*)((nint)dialog + 192) - (double)atMark * 0.12;
+        }
+
+        double slope3, slope2, slope1;
+
+        double secondSlope, firstSlope;
+
+        int mark2 = *(int*)((nint)dialog + 176);
+        if (atMark == mark2)
+        {
+            return (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1 * (double)atMark + *(double*)((nint)dialog + 192) - 2.5;
+        }
+
+        int mark3 = *(int*)((nint)dialog + 180);
+        if (atMark == mark3)
+        {
+            firstSlope = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1;
+            secondSlope = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / (double)mark2;
+            if (firstSlope > secondSlope)
+            {
+                return (double)atMark * firstSlope + *(double*)((nint)dialog + 192) - 2.5;
+            }
+
+            return (double)atMark * secondSlope + *(double*)((nint)dialog + 192) - 2.5;
+        }
+
+        slope1 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1;
+        slope2 = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / (double)mark2;
+        slope3 = (*(double*)((nint)dialog + 216) - *(double*)((nint)dialog + 192)) / (double)mark3;
+        if (slope1 > slope2 && slope1 > slope3)
+        {
+            return (double)atMark * slope1 + *(double*)((nint)dialog + 192) - 2.5;
+        }
+
+        if (slope2 > slope3)
+        {
+            return (double)atMark * slope2 + *(double*)((nint)dialog + 192) - 2.5;
+        }
+
+        return (double)atMark * slope3 + *(double*)((nint)dialog + 192) - 2.5;
+    }
+
+    /// <summary>
+    /// Any atMark that matches none of the first three marks uses the fourth mark at offset 184 and
+    /// the value at 216.
+    /// </summary>
+    internal static unsafe double bkk(CBaseline5MarkStaDlg* dialog, int atMark)
+    {
+        int mark3, mark2;
+        int mark1 = *(int*)((nint)dialog + 172);
+        if (atMark == mark1)
+        {
+            return (double)mark1 * 0.12 + *(double*)((nint)dialog + 192);
+        }
+
+        mark2 = *(int*)((nint)dialog + 176);
+        if (atMark == mark2)
+        {
+            return (double)(mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 200);
+        }
+
+        mark3 = *(int*)((nint)dialog + 180);
+        if (atMark == mark3)
+        {
+            return (double)(mark3 - mark2) * 0.12 + *(double*)((nint)dialog + 208);
+        }
+
+        return (double)(*(int*)((nint)dialog + 184) - mark3) * 0.12 + *(double*)((nint)dialog + 216);
+    }
+
+    internal static unsafe uint bkl(CBaseline5MarkStaDlg* dialog, uint station)
+    {
+        // Same formula as bjh: station 1 gives ceil(2.88 * 51.84) = 150.
+        return (uint)System.Math.Ceiling(Module1.bit(2.88, (int)station) * 51.84);
+    }
+
+    internal static unsafe void bkm(CBaseline5MarkStaDlg* dialog)
+    {
+        if (cmb((CWnd*)dialog, 1) != 0)
+        {
+            cma((CDialog*)dialog, 3);
+        }
+    }
+
+    internal static unsafe void bkr(CBaselineArrayObj* array, int nStations)
+    {
+        uint exponent;
+        double power, factor;
+        double count = (double)nStations;
+        factor = count;
+        exponent = 2u;
+        power = 1d;
+        while (true)
+        {
+            if ((exponent & 1u) != 0u)
+            {
+                power = power * factor;
+            }
+
+            exponent >>= 1;
+            if (exponent == 0u)
+            {
+                break;
+            }
+
+            factor = factor * factor;
+        }
+
+        // power is nStations squared, so this passes n(n - 1) / 2, the number of distinct mark
+        // pairs: 4 stations give 6 and 5 give 10. n * n - n is always even, so the division drops
+        // nothing.
+        bky((bc*)array, (int)(power - count) / 2, -1);
+    }
+
+    internal static unsafe int bkw(CBaselineArrayObj* array)
+    {
+        int count;
+        // This reverses the pair count from bkr. Only a size of exactly 6 (four marks) reads as 4;
+        // every other size, including 10 and 0, reads as 5.
+        if (*(int*)((nint)array + 8) != 6)
+        {
+            count = 5;
+        }
+        else
+        {
+            count = 4;
+        }
+
+        return count;
+    }
+
+    internal static unsafe void bkz(bc* array, bc* src)
+    {
+        if ((nint)array != (nint)src)
+        {
+            // The target is sized to the source count before copying, and elements in both buffers
+            // are 48 bytes apart.
+            bky(array, *(int*)((nint)src + 8), -1);
+            CBaselineElement* target, source;
+            int remaining = *(int*)((nint)src + 8);
+            source = *(CBaselineElement**)((nint)src + 4);
+            target = *(CBaselineElement**)((nint)array + 4);
+            if (remaining != 0)
+            {
+                // A non-zero count with either buffer null throws instead of copying.
+                if (target == null || source == null)
+                {
+                    AfxThrowInvalidArgException();
+                }
+
+                do
+                {
+                    remaining--;
+                    CBaselineElement* current = target;
+                    target = (CBaselineElement*)((nint)target + 48);
+                    blz(current, source);
+                    source = (CBaselineElement*)((nint)source + 48);
+                }
+                while (remaining != 0);
+            }
+        }
+    }
+
+    internal static unsafe CBaselineElement* bla(bc* array, int nIndex)
+    {
+        // Valid indices run from 0 to count - 1, where the count is at offset 8 and the buffer at
+        // offset 4. Anything else, negative values included, throws.
+        if (nIndex >= 0 && nIndex < *(int*)((nint)array + 8))
+        {
+            return (CBaselineElement*)((nint)nIndex * 48 + *(int*)((nint)array + 4));
+        }
+
+        AfxThrowInvalidArgException();
+        return null;
+    }
+
+    internal static unsafe CBaselineElement* cto(bc* array, int nIndex)
+    {
+        // Same bounds rule as bla: elements are 48 bytes apart and out-of-range indices throw.
+        if (nIndex >= 0 && nIndex < *(int*)((nint)array + 8))
+        {
+            return (CBaselineElement*)((nint)nIndex * 48 + *(int*)((nint)array + 4));
+        }
+
+        AfxThrowInvalidArgException();
+        return null;
+    }
+
+    internal static unsafe void blc(bc* array, CArchive* ar)
+    {
+        // Bit 1 of the archive mode set means loading. The count is handled before the elements,
+        // and on load the array is resized to it first, so the stored layout is the count followed
+        // by the data.
+        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        {
+            cmy(ar, (uint)*(int*)((nint)array + 8));
+        }
+        else
+        {
+            uint count = cmx(ar);
+            bky(array, (int)count, -1);
+        }
+
+        bma(ar, *(int*)((nint)array + 4), *(int*)((nint)array + 8));
+    }
+
+    internal static unsafe CArchive* bld(CArchive* ar, ATL.ax* str)
+    {
+        // The length is written first, then the same count taken from the string's buffer.
+        AfxWriteStringLength(ar, (uint)cnd((ATL.ay*)str), 0);
+        cmw(ar, (void*)cmg((ATL.ay*)str), (uint)cnd((ATL.ay*)str));
+        return ar;
+    }
+
+    internal static unsafe void blg(ATL.bm* buffer, uint nBytes)
+    {
+        ushort* memory = (ushort*)malloc(nBytes);
+        if (memory == null)
+        {
+            bjo(-2147024882);
+        }
+
+        *(ushort**)buffer = memory;
+    }
+
+    internal static unsafe void blh(ATL.bl* buffer, uint nBytes)
+    {
+        sbyte* memory = (sbyte*)malloc(nBytes);
+        if (memory == null)
+        {
+            bjo(-2147024882);
+        }
+
+        *(sbyte**)buffer = memory;
+    }
+
+    internal static unsafe void bli(ATL.bm* buffer)
+    {
+        free(*(void**)buffer);
+    }
+
+    internal static unsafe void blj(ATL.bm* buffer)
+    {
+        // The buffer's pointer is stored at its start. When it points just past itself, at offset
+        // 4, the data is held inline and must not be passed to free.
+        if (!(*(int*)buffer == (nint)buffer + 4))
+        {
+            bli(buffer);
+        }
+    }
+
+    internal static unsafe void blk(ATL.bl* buffer)
+    {
+        free(*(void**)buffer);
+    }
+
+    internal static unsafe void bll(ATL.bl* buffer)
+    {
+        // Same inline check as blj: a pointer to offset 4 of the buffer itself is never freed.
+        if (!(*(int*)buffer == (nint)buffer + 4))
+        {
+            blk(buffer);
+        }
+    }
+
+    internal static unsafe void blm(void* _S1, uint _S1max, void* _S2, uint _N)
+    {
+        int result = memcpy_s(_S1, _S1max, _S2, _N);
+        // memcpy_s codes 0 and 80 both return normally. Code 12 raises a memory exception and any
+        // other code raises an invalid-argument exception.
+        if (result == 0 || result == 80)
+        {
+            return;
+        }
+
+        if (result == 12)
+        {
+            AfxThrowMemoryException();
+        }
+
+        AfxThrowInvalidArgException();
+    }
+
+    internal static unsafe void delete(void* p, void* place)
+    {
+    }
+
+    /// <summary>
+    /// Returns true when the two dates differ. Dates whose status fields differ always differ. Two
+    /// with status 0 are compared by value, two with status 2 count as equal, and two with any
+    /// other matching status always differ.
+    /// </summary>
+    internal static unsafe bool bln(ATL.COleDateTime* self, ATL.COleDateTime* date)
+    {
+        int status = *(int*)((nint)self + 8);
+        int result = 1;
+        if (status == *(int*)((nint)date + 8))
+        {
+            if (status == 0)
+            {
+                // COleDateTime keeps days as a double, so 5.787037037037037e-06 day is half a
+                // second (0.5 / 86400). Two valid dates closer than that, in either direction,
+                // count as equal.
+                if (*(double*)self + 5.787037037037037e-06 > *(double*)date && *(double*)self - 5.787037037037037e-06 < *(double*)date)
+                {
+                    result = 0;
+                }
+            }
+            else if (status == 2)
+            {
+                result = 0;
+            }
+        }
+
+        return result != 0;
+    }
+
+    internal static unsafe CObject* blq()
+    {
+        // If constructing the element throws, the finally block releases the 48 bytes through bmd.
+        // A null allocation returns null without constructing.
+        CBaselineElement* memory = (CBaselineElement*)@new(48u);
+        bool constructed = false;
+        CBaselineElement* element;
+        try
+        {
+            if (memory != null)
+            {
+                element = blw(memory);
+            }
+            else
+            {
+                element = null;
+            }
+
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                ___CxxCallUnwindDelDtor(&bmd, (void*)memory);
+            }
+        }
+
+        return (CObject*)element;
+    }
+
+    internal static unsafe CRuntimeClass* blr()
+    {
+        return cnf();
+    }
+
+    internal static unsafe void blu()
+    {
+        AfxClassInit(Module1.bls());
+    }
+
+    internal static unsafe CArchive* blv(CArchive* ar, CBaselineElement** pOb)
+    {
+        *pOb = (CBaselineElement*)cne(ar, Module1.bls());
+        return ar;
+    }
+
+    /// <summary>
+    /// Copies only the fields at offsets 4 to 40. The first four bytes of the target and offset 12
+    /// are not copied.
+    /// </summary>
+    internal static unsafe CBaselineElement* blz(CBaselineElement* target, CBaselineElement* element)
+    {
+        *(int*)((nint)target + 4) = *(int*)((nint)element + 4);
+        *(int*)((nint)target + 8) = *(int*)((nint)element + 8);
+        *(double*)((nint)target + 16) = *(double*)((nint)element + 16);
+        *(double*)((nint)target + 24) = *(double*)((nint)element + 24);
+        *(double*)((nint)target + 32) = *(double*)((nint)element + 32);
+        *(double*)((nint)target + 40) = *(double*)((nint)element + 40);
+        return target;
+    }
+
+    internal static unsafe void bmb(CBaselineElement* element, CArchive* ar)
+    {
+        // Storing and loading must list the six fields in the same order, because that order is
+        // the file layout. Changing only one side makes existing project files read wrongly.
+        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        {
+            blp(ar, *(int*)((nint)element + 4));
+            blp(ar, *(int*)((nint)element + 8));
+            blp(ar, *(double*)((nint)element + 16));
+            blp(ar, *(double*)((nint)element + 24));
+            blp(ar, *(double*)((nint)element + 32));
+            blp(ar, *(double*)((nint)element + 40));
+        }
+        else
+        {
+            blo(ar, (int*)((nint)element + 4));
+            blo(ar, (int*)((nint)element + 8));
+            blo(ar, (double*)((nint)element + 16));
+            blo(ar, (double*)((nint)element + 24));
+            blo(ar, (double*)((nint)element + 32));
+            blo(ar, (double*)((nint)element + 40));
+        }
+    }
+
+    internal static unsafe double bmc(CBaselineElement* element)
+    {
+        uint offsetExponent, distanceExponent;
+        double offsetSquared, offset, distanceSquared;
+        // Each loop below is bit() inlined with exponent 2, so it just squares its value.
+        double distance = *(double*)((nint)element + 32);
+        distanceExponent = 2u;
+        distanceSquared = 1d;
+        while (true)
+        {
+            if ((distanceExponent & 1u) != 0u)
+            {
+                distanceSquared = distanceSquared * distance;
+            }
+
+            distanceExponent >>= 1;
+            if (distanceExponent == 0u)
+            {
+                break;
+            }
+
+            distance = distance * distance;
+        }
+
+        offset = *(double*)((nint)element + 16) - *(double*)((nint)element + 24);
+        offsetExponent = 2u;
+        offsetSquared = 1d;
+        while (true)
+        {
+            if ((offsetExponent & 1u) != 0u)
+            {
+                offsetSquared = offsetSquared * offset;
+            }
+
+            offsetExponent >>= 1;
+            if (offsetExponent == 0u)
+            {
+                break;
+            }
+
+            offset = offset * offset;
+        }
+
+        // Returns sqrt(d² - (a - b)²), where d is at offset 32 and a, b are at offsets 16 and 24.
+        // With d = 5 and a - b = 3 the result is 4. When |a - b| exceeds d the argument is
+        // negative and the result is NaN.
+        return System.Math.Sqrt(distanceSquared - offsetSquared);
+    }
+
+    internal static unsafe void bmd(void* p)
+    {
+        Module1.delete(p);
+    }
+
+    internal static unsafe bool bmo(ATL.ax* str1, sbyte* psz2)
+    {
+        return cmn(str1, psz2) == 0;
+    }
+
+    /// <summary>
+    /// Returns true when the strings differ, the opposite of bmo.
+    /// </summary>
+    internal static unsafe bool bmp(ATL.ax* str1, ATL.ax* str2)
+    {
+        int result;
+        if (cmn(str1, cmg((ATL.ay*)str2)) == 0)
+        {
+            result = 0;
+        }
+        else
+        {
+            result = 1;
+        }
+
+        return result != 0;
+    }
+
+    internal static unsafe int bna(ATL.ax* pElement1, sbyte** pElement2)
+    {
+        // A null on either side throws; equal strings give 1.
+        if (pElement1 == null || pElement2 == null)
+        {
+            AfxThrowInvalidArgException();
+        }
+
+        sbyte* psz2 = *pElement2;
+        return cmn(pElement1, psz2) == 0 ? 1 : 0;
+    }
+
+    internal static unsafe int CreateDirectory(sbyte* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes)
+    {
+        return CreateDirectoryA(lpPathName, lpSecurityAttributes);
+    }
+
+    /// <summary>
+    /// Returns 1 or 0 rather than bool for callers that take an int flag.
+    /// </summary>
+    internal static int ProductActivated()
+    {
+        return CalibrateServices.ActivationService.ProductIsActivated() ? 1 : 0;
+    }
+
+    internal static unsafe AFX_MSGMAP* bnb(CCalibrateApp* app)
+    {
+        return bnc();
+    }
+
+    internal static unsafe void bnl(CAboutDlg* dialog, CDataExchange* pDX)
+    {
+        DDX_Text(pDX, 1275, (ATL.ax*)((nint)dialog + 148));
+    }
+
+    internal static unsafe AFX_MSGMAP* bnm(CAboutDlg* dialog)
+    {
+        return bnn();
+    }
+
+    internal static unsafe void bno(CAboutDlg* dialog, CCmdUI* pCmdUI)
+    {
+    }
+
+    internal static unsafe void bod(CCalibrateApp* app)
+    {
+        // Any non-zero value becomes 0 and 0 becomes 1, so repeated calls toggle between 0 and 1.
+        int value = *(sbyte*)((nint)app + 184) == 0 ? 1 : 0;
+        *(sbyte*)((nint)app + 184) = (sbyte)value;
+    }
+}
