@@ -638,8 +638,8 @@ partial class Module1
             bky(array, *(int*)((nint)src + 8), -1);
             CBaselineElement* target, source;
             int remaining = *(int*)((nint)src + 8);
-            source = *(CBaselineElement**)((nint)src + 4);
-            target = *(CBaselineElement**)((nint)array + 4);
+            source = (CBaselineElement*)*(int*)((nint)src + 4);
+            target = (CBaselineElement*)*(int*)((nint)array + 4);
             if (remaining != 0)
             {
                 // A non-zero count with either buffer null throws instead of copying.

@@ -48,6 +48,7 @@ namespace CalibrateServices
                 xmlValidator = XmlTextReader.Create(xmlSettingsFile, readerSettings);
                 xmlSettingsDoc = new XmlDocument();
                 xmlSettingsDoc.Load(xmlValidator);
+                xmlValidator.Close();
             }
             catch (FileNotFoundException f)
             {
