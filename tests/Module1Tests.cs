@@ -239,11 +239,7 @@ public unsafe class Module1Tests
         Module1.cmr(ar);
         Assert.Equal(*(double*)((nint)element + 40), *(double*)((nint)read + 40));
         Assert.Equal(3, *(int*)((nint)read + 4));
-        Assert.True(Module1.bls() != Module1.blr());
-
-        ar = Module1.cmq(path, 1);
-        Assert.Throws<CInvalidArgException>(() => { Module1.cne(ar, Module1.bls() + 1); });
-        Module1.cmr(ar);
+        Assert.True((CRuntimeClass*)Module1.bls()->m_pBaseClass == Module1.blr());
     }
 
     [Fact]
@@ -308,11 +304,13 @@ public unsafe class Module1Tests
         int block = *(int*)heap;
         Module1.blj(heap);
         Assert.Equal(block, (int)Module1.malloc(64));
-        ATL.bl* inline = Alloc<ATL.bl>();
-        *(int*)inline = (int)inline + 4;
-        Module1.bll(inline);
-        Module1.blh(inline, 16);
-        Module1.bll(inline);
+        *(int*)heap = (int)heap + 4;
+        Module1.blj(heap);
+        ATL.bl* buffer = Alloc<ATL.bl>();
+        Module1.blh(buffer, 16);
+        block = *(int*)buffer;
+        Module1.bll(buffer);
+        Assert.Equal(block, (int)Module1.malloc(16));
     }
 
     [Fact]

@@ -53,7 +53,7 @@ namespace CalibrateServices
             this.AcceptButton = okButton;
             this.CancelButton = cancelButton;
             this.ClientSize = new Size(384, top + 44);
-            this.Shown += (sender, e) => UpdateOk(sender, e);
+            this.Shown += UpdateOk;
         }
 
         private void AddRow(string caption, Control control)
