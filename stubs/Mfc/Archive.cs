@@ -196,10 +196,7 @@ partial class Module1
     /// <summary>CString::GetLength.</summary>
     internal static unsafe int cnd(ATL.ay* str)
     {
-        int length = 0;
-        for (sbyte* p = cmg(str); *p != 0; p++)
-            length++;
-        return length;
+        return strlen(cmg(str));
     }
 
     /// <summary>CString::GetString: the chars, "" for an empty string.</summary>
@@ -238,11 +235,16 @@ partial class Module1
         return chars;
     }
 
-    private static unsafe string ansi(sbyte* chars)
+    private static unsafe int strlen(sbyte* chars)
     {
         int length = 0;
         while (chars[length] != 0)
             length++;
-        return new string(chars, 0, length, Encoding.UTF8);
+        return length;
+    }
+
+    private static unsafe string ansi(sbyte* chars)
+    {
+        return new string(chars, 0, strlen(chars), Encoding.UTF8);
     }
 }

@@ -109,12 +109,14 @@ partial class Module1
     private static unsafe string exchange(CDataExchange* pDX, int nIDC, string value)
     {
         Wnd window = windows[*(int*)(pDX->m_pDlgWnd + 32)];
-        string text;
         if (pDX->m_bSaveAndValidate == 0)
+        {
             window.texts[nIDC] = value;
-        else if (window.texts.TryGetValue(nIDC, out text))
-            return text.Trim();
-        return pDX->m_bSaveAndValidate == 0 ? null : "";
+            return null;
+        }
+
+        string text;
+        return window.texts.TryGetValue(nIDC, out text) ? text.Trim() : "";
     }
 
     internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, int* value)
