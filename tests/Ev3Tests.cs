@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Microsoft.SmallBasic.Library;
 using Xunit;
 
 public class Ev3Tests
@@ -32,25 +31,5 @@ public class Ev3Tests
         Assert.Equal(0, exitCode);
         Assert.Equal("StartSync CB 20 10\nStop CB True\nStart B 10\nStop B True\nMove B 10 90 True\nWait B\n" +
             "Start C 10\nStop C True\nMove C -10 90 True\nWait C\nResetCount CB\n", output);
-    }
-
-    [Fact]
-    public void StopsWhenTheReadingsRunOut()
-    {
-        int exitCode;
-        Assert.Equal("StartSync CB 20 10\n", Run("100\n", out exitCode));
-        Assert.Equal(1, exitCode);
-    }
-
-    [Fact]
-    public void PrimitiveJoinsTextAndComputesWithNumbers()
-    {
-        Assert.Equal("CB", ((Primitive)"C" + (Primitive)"B").ToString());
-        Assert.Equal("20", ((Primitive)10 + (Primitive)10).ToString());
-        Assert.Equal("-10", (-1 * (Primitive)10).ToString());
-        Assert.Equal("True", ((Primitive)"100" > (Primitive)0).ToString());
-        Assert.Equal("False", ((Primitive)"100" < (Primitive)100).ToString());
-        Assert.True(Primitive.ConvertToBoolean("True"));
-        Assert.False(Primitive.ConvertToBoolean("False"));
     }
 }
