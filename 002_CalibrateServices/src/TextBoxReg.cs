@@ -33,11 +33,13 @@ namespace CalibrateServices
 			// text is empty.
 			this.ForeColor = this.watermarkTextColor;
 			this.watermarkText = this.defaultWatermarkText;
+			base.Text = this.watermarkText;
 			this.regex = new Regex(this.regexPattern);
 			// This expression is built but nothing in this class reads it.
 			this.keyboardExpression = new Regex(@"^\w$");
 			this.regexError = "error";
 			this.errorProvider = new ErrorProvider();
+			this.Disposed += (sender, e) => this.errorProvider.Dispose();
 			this.Click += this.TextBoxReg_Click;
 			this.Leave += this.TextBoxReg_Leave;
 			this.KeyDown += this.TextBoxReg_KeyDown;
@@ -280,10 +282,10 @@ namespace CalibrateServices
 			get { return this.regexPattern; }
 			set
 			{
-				this.regexPattern = value;
 				// The Regex is rebuilt on each set, so an invalid pattern throws here and the old
 				// pattern is kept. Existing text is checked again straight away.
 				this.regex = new Regex(value);
+				this.regexPattern = value;
 				if (this.Text == "" || this.Text == this.watermarkText)
 				{
 					this.ForeColor = this.watermarkTextColor;
