@@ -18,9 +18,9 @@ public unsafe class Module1Tests
         return (sbyte*)Marshal.StringToHGlobalAnsi(text);
     }
 
-    private static ATL.ax* CString(string text)
+    private static ATL.CStringT* CString(string text)
     {
-        ATL.ax* str = Alloc<ATL.ax>();
+        ATL.CStringT* str = Alloc<ATL.CStringT>();
         str->m_pszData = 0;
         Module1.cms(str, text);
         return str;
@@ -148,12 +148,12 @@ public unsafe class Module1Tests
     public void AboutTextIsExchangedBothWays()
     {
         CAboutDlg* about = Module1.bnk(Alloc<CAboutDlg>());
-        Module1.cms((ATL.ax*)((nint)about + 148), "Calibrate 1.0");
+        Module1.cms((ATL.CStringT*)((nint)about + 148), "Calibrate 1.0");
         Module1.bin((CDialog*)about, 100u, null);
         Assert.Equal("Calibrate 1.0", Text(Handle(about), 1275));
         Module1.SetDlgItemTextA(Handle(about), 1275, "edited");
         Assert.Equal(1, Module1.cmb((CWnd*)about, 1));
-        Assert.True(Module1.bmo((ATL.ax*)((nint)about + 148), Ansi("edited")));
+        Assert.True(Module1.bmo((ATL.CStringT*)((nint)about + 148), Ansi("edited")));
     }
 
     [Fact]
@@ -174,7 +174,7 @@ public unsafe class Module1Tests
         Module1.bkr(array, stations);
         for (int i = 0; i < *(int*)((nint)array + 8); i++)
         {
-            CBaselineElement* element = Module1.bla((bc*)array, i);
+            CBaselineElement* element = Module1.bla((CArray*)array, i);
             *(int*)((nint)element + 4) = i;
             *(int*)((nint)element + 8) = i + 1;
             for (int field = 16; field <= 40; field += 8)
@@ -183,7 +183,7 @@ public unsafe class Module1Tests
         return array;
     }
 
-    private static void AssertSameElements(bc* expected, bc* actual)
+    private static void AssertSameElements(CArray* expected, CArray* actual)
     {
         Assert.Equal(*(int*)((nint)expected + 8), *(int*)((nint)actual + 8));
         for (int i = 0; i < *(int*)((nint)expected + 8); i++)
@@ -201,12 +201,12 @@ public unsafe class Module1Tests
         Assert.Equal(4, Module1.bkw(four));
         Assert.Equal(5, Module1.bkw(five));
 
-        Module1.bkz((bc*)four, (bc*)five);
-        AssertSameElements((bc*)five, (bc*)four);
+        Module1.bkz((CArray*)four, (CArray*)five);
+        AssertSameElements((CArray*)five, (CArray*)four);
         Assert.Equal(5, Module1.bkw(four));
 
-        Assert.Throws<CInvalidArgException>(() => { Module1.bla((bc*)five, 10); });
-        Assert.Throws<CInvalidArgException>(() => { Module1.cto((bc*)five, -1); });
+        Assert.Throws<CInvalidArgException>(() => { Module1.bla((CArray*)five, 10); });
+        Assert.Throws<CInvalidArgException>(() => { Module1.cto((CArray*)five, -1); });
     }
 
     [Fact]
@@ -215,19 +215,19 @@ public unsafe class Module1Tests
         string path = Path.GetTempFileName();
         CBaselineArrayObj* stored = Baselines(5), loaded = Baselines(4);
         CArchive* ar = Module1.cmq(path, 0);
-        Module1.blc((bc*)stored, ar);
+        Module1.blc((CArray*)stored, ar);
         Module1.cmr(ar);
         ar = Module1.cmq(path, 1);
-        Module1.blc((bc*)loaded, ar);
+        Module1.blc((CArray*)loaded, ar);
         Module1.cmr(ar);
-        AssertSameElements((bc*)stored, (bc*)loaded);
+        AssertSameElements((CArray*)stored, (CArray*)loaded);
     }
 
     [Fact]
     public void BaselineElementIsReadBackAsAnObject()
     {
         string path = Path.GetTempFileName();
-        CBaselineElement* element = Module1.bla((bc*)Baselines(4), 3);
+        CBaselineElement* element = Module1.bla((CArray*)Baselines(4), 3);
         CArchive* ar = Module1.cmq(path, 0);
         Module1.bld(ar, CString("CBaselineElement"));
         Module1.bmb(element, ar);
@@ -275,7 +275,7 @@ public unsafe class Module1Tests
     [Fact]
     public void StringComparisons()
     {
-        ATL.ax* abc = CString("abc");
+        ATL.CStringT* abc = CString("abc");
         Assert.True(Module1.bmo(abc, Ansi("abc")));
         Assert.False(Module1.bmo(abc, Ansi("abd")));
         Assert.False(Module1.bmp(abc, CString("abc")));
@@ -299,14 +299,14 @@ public unsafe class Module1Tests
         Assert.Throws<CMemoryException>(() => { Module1.bjo(-2147024882); });
         Assert.Equal(-2147467259, Assert.Throws<COleException>(() => { Module1.bjo(-2147467259); }).m_sc);
 
-        ATL.bm* heap = Alloc<ATL.bm>();
+        ATL.CTempBuffer<ushort>* heap = Alloc<ATL.CTempBuffer<ushort>>();
         Module1.blg(heap, 64);
         int block = *(int*)heap;
         Module1.blj(heap);
         Assert.Equal(block, (int)Module1.malloc(64));
         *(int*)heap = (int)heap + 4;
         Module1.blj(heap);
-        ATL.bl* buffer = Alloc<ATL.bl>();
+        ATL.CTempBuffer<sbyte>* buffer = Alloc<ATL.CTempBuffer<sbyte>>();
         Module1.blh(buffer, 16);
         block = *(int*)buffer;
         Module1.bll(buffer);
@@ -323,11 +323,11 @@ public unsafe class Module1Tests
         Module1.bio((CWnd*)about);
         Assert.Equal(1, Module1.IsWindowEnabled(Handle(about)));
 
-        bd* list = Alloc<bd>();
-        *(int*)((nint)list + 12) = 0;
-        Assert.True(Module1.bjk(list) == null);
-        *(int*)((nint)list + 12) = 2;
-        Assert.Equal(-1, (int)Module1.bjk(list));
+        CMap* map = Alloc<CMap>();
+        *(int*)((nint)map + 12) = 0;
+        Assert.True(Module1.bjk(map) == null);
+        *(int*)((nint)map + 12) = 2;
+        Assert.Equal(-1, (int)Module1.bjk(map));
 
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Assert.Equal(1, Module1.CreateDirectory(Ansi(path), null));

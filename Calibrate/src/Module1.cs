@@ -5,7 +5,7 @@ partial class Module1
 {
     internal static unsafe void bid(CBaseline4MarkGeomDlg* dialog, CDataExchange* pDX)
     {
-        DDX_Text(pDX, 1061, (ATL.ax*)((nint)dialog + 148));
+        DDX_Text(pDX, 1061, (ATL.CStringT*)((nint)dialog + 148));
         DDX_Text(pDX, 1047, (int*)((nint)dialog + 248));
         DDX_Text(pDX, 1052, (int*)((nint)dialog + 252));
         DDX_Text(pDX, 1046, (int*)((nint)dialog + 256));
@@ -287,12 +287,12 @@ partial class Module1
         }
     }
 
-    internal static unsafe __POSITION* bjk(bd* list)
+    internal static unsafe __POSITION* bjk(CMap* map)
     {
         int position = 0;
-        // Returns a null position for an empty list and -1 (all bits set) otherwise. The value
-        // only marks the list as non-empty and is not an element address.
-        if (*(int*)((nint)list + 12) != 0)
+        // Returns a null position for an empty map and -1 (all bits set) otherwise. The value
+        // only marks the map as non-empty and is not an element address.
+        if (*(int*)((nint)map + 12) != 0)
         {
             position = ~position;
         }
@@ -314,7 +314,7 @@ partial class Module1
 
     internal static unsafe void bjs(CBaseline5MarkGeomDlg* dialog, CDataExchange* pDX)
     {
-        DDX_Text(pDX, 1061, (ATL.ax*)((nint)dialog + 148));
+        DDX_Text(pDX, 1061, (ATL.CStringT*)((nint)dialog + 148));
         DDX_Text(pDX, 1057, (int*)((nint)dialog + 312));
         DDX_Text(pDX, 1058, (int*)((nint)dialog + 316));
         DDX_Text(pDX, 1059, (int*)((nint)dialog + 320));
@@ -609,7 +609,7 @@ partial class Module1
         // power is nStations squared, so this passes n(n - 1) / 2, the number of distinct mark
         // pairs: 4 stations give 6 and 5 give 10. n * n - n is always even, so the division drops
         // nothing.
-        bky((bc*)array, (int)(power - count) / 2, -1);
+        bky((CArray*)array, (int)(power - count) / 2, -1);
     }
 
     internal static unsafe int bkw(CBaselineArrayObj* array)
@@ -629,7 +629,7 @@ partial class Module1
         return count;
     }
 
-    internal static unsafe void bkz(bc* array, bc* src)
+    internal static unsafe void bkz(CArray* array, CArray* src)
     {
         if ((nint)array != (nint)src)
         {
@@ -661,7 +661,7 @@ partial class Module1
         }
     }
 
-    internal static unsafe CBaselineElement* bla(bc* array, int nIndex)
+    internal static unsafe CBaselineElement* bla(CArray* array, int nIndex)
     {
         // Valid indices run from 0 to count - 1, where the count is at offset 8 and the buffer at
         // offset 4. Anything else, negative values included, throws.
@@ -674,7 +674,7 @@ partial class Module1
         return null;
     }
 
-    internal static unsafe CBaselineElement* cto(bc* array, int nIndex)
+    internal static unsafe CBaselineElement* cto(CArray* array, int nIndex)
     {
         // Same bounds rule as bla: elements are 48 bytes apart and out-of-range indices throw.
         if (nIndex >= 0 && nIndex < *(int*)((nint)array + 8))
@@ -686,7 +686,7 @@ partial class Module1
         return null;
     }
 
-    internal static unsafe void blc(bc* array, CArchive* ar)
+    internal static unsafe void blc(CArray* array, CArchive* ar)
     {
         // Bit 1 of the archive mode set means loading. The count is handled before the elements,
         // and on load the array is resized to it first, so the stored layout is the count followed
@@ -704,15 +704,15 @@ partial class Module1
         bma(ar, *(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
 
-    internal static unsafe CArchive* bld(CArchive* ar, ATL.ax* str)
+    internal static unsafe CArchive* bld(CArchive* ar, ATL.CStringT* str)
     {
         // The length is written first, then the same count taken from the string's buffer.
-        AfxWriteStringLength(ar, (uint)cnd((ATL.ay*)str), 0);
-        cmw(ar, (void*)cmg((ATL.ay*)str), (uint)cnd((ATL.ay*)str));
+        AfxWriteStringLength(ar, (uint)cnd((ATL.CSimpleStringT*)str), 0);
+        cmw(ar, (void*)cmg((ATL.CSimpleStringT*)str), (uint)cnd((ATL.CSimpleStringT*)str));
         return ar;
     }
 
-    internal static unsafe void blg(ATL.bm* buffer, uint nBytes)
+    internal static unsafe void blg(ATL.CTempBuffer<ushort>* buffer, uint nBytes)
     {
         ushort* memory = (ushort*)malloc(nBytes);
         if (memory == null)
@@ -723,7 +723,7 @@ partial class Module1
         *(ushort**)buffer = memory;
     }
 
-    internal static unsafe void blh(ATL.bl* buffer, uint nBytes)
+    internal static unsafe void blh(ATL.CTempBuffer<sbyte>* buffer, uint nBytes)
     {
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
@@ -734,12 +734,12 @@ partial class Module1
         *(sbyte**)buffer = memory;
     }
 
-    internal static unsafe void bli(ATL.bm* buffer)
+    internal static unsafe void bli(ATL.CTempBuffer<ushort>* buffer)
     {
         free(*(void**)buffer);
     }
 
-    internal static unsafe void blj(ATL.bm* buffer)
+    internal static unsafe void blj(ATL.CTempBuffer<ushort>* buffer)
     {
         // The buffer's pointer is stored at its start. When it points just past itself, at offset
         // 4, the data is held inline and must not be passed to free.
@@ -749,12 +749,12 @@ partial class Module1
         }
     }
 
-    internal static unsafe void blk(ATL.bl* buffer)
+    internal static unsafe void blk(ATL.CTempBuffer<sbyte>* buffer)
     {
         free(*(void**)buffer);
     }
 
-    internal static unsafe void bll(ATL.bl* buffer)
+    internal static unsafe void bll(ATL.CTempBuffer<sbyte>* buffer)
     {
         // Same inline check as blj: a pointer to offset 4 of the buffer itself is never freed.
         if (!(*(int*)buffer == (nint)buffer + 4))
@@ -955,7 +955,7 @@ partial class Module1
         Module1.delete(p);
     }
 
-    internal static unsafe bool bmo(ATL.ax* str1, sbyte* psz2)
+    internal static unsafe bool bmo(ATL.CStringT* str1, sbyte* psz2)
     {
         return cmn(str1, psz2) == 0;
     }
@@ -963,10 +963,10 @@ partial class Module1
     /// <summary>
     /// Returns true when the strings differ, the opposite of bmo.
     /// </summary>
-    internal static unsafe bool bmp(ATL.ax* str1, ATL.ax* str2)
+    internal static unsafe bool bmp(ATL.CStringT* str1, ATL.CStringT* str2)
     {
         int result;
-        if (cmn(str1, cmg((ATL.ay*)str2)) == 0)
+        if (cmn(str1, cmg((ATL.CSimpleStringT*)str2)) == 0)
         {
             result = 0;
         }
@@ -978,7 +978,7 @@ partial class Module1
         return result != 0;
     }
 
-    internal static unsafe int bna(ATL.ax* pElement1, sbyte** pElement2)
+    internal static unsafe int bna(ATL.CStringT* pElement1, sbyte** pElement2)
     {
         // A null on either side throws; equal strings give 1.
         if (pElement1 == null || pElement2 == null)
@@ -1010,7 +1010,7 @@ partial class Module1
 
     internal static unsafe void bnl(CAboutDlg* dialog, CDataExchange* pDX)
     {
-        DDX_Text(pDX, 1275, (ATL.ax*)((nint)dialog + 148));
+        DDX_Text(pDX, 1275, (ATL.CStringT*)((nint)dialog + 148));
     }
 
     internal static unsafe AFX_MSGMAP* bnm(CAboutDlg* dialog)

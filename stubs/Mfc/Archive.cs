@@ -164,7 +164,7 @@ partial class Module1
     }
 
     /// <summary>CArray::SetSize for 48-byte CBaselineElements, constructing new ones with blw.</summary>
-    internal static unsafe void bky(bc* array, int nNewSize, int nGrowBy)
+    internal static unsafe void bky(CArray* array, int nNewSize, int nGrowBy)
     {
         int* data = (int*)((nint)array + 4), size = (int*)((nint)array + 8), maxSize = (int*)((nint)array + 12), growBy = (int*)((nint)array + 16);
         if (nGrowBy >= 0)
@@ -194,13 +194,13 @@ partial class Module1
     }
 
     /// <summary>CString::GetLength.</summary>
-    internal static unsafe int cnd(ATL.ay* str)
+    internal static unsafe int cnd(ATL.CSimpleStringT* str)
     {
         return strlen(cmg(str));
     }
 
     /// <summary>CString::GetString: the chars, "" for an empty string.</summary>
-    internal static unsafe sbyte* cmg(ATL.ay* str)
+    internal static unsafe sbyte* cmg(ATL.CSimpleStringT* str)
     {
         if (emptyString == null)
             emptyString = cstr("");
@@ -208,9 +208,9 @@ partial class Module1
     }
 
     /// <summary>CString::Compare: below, at or above 0 as the string sorts before, with or after psz.</summary>
-    internal static unsafe int cmn(ATL.ax* str, sbyte* psz)
+    internal static unsafe int cmn(ATL.CStringT* str, sbyte* psz)
     {
-        sbyte* p = cmg((ATL.ay*)str);
+        sbyte* p = cmg((ATL.CSimpleStringT*)str);
         while (*p != 0 && *p == *psz)
         {
             p++;
@@ -221,7 +221,7 @@ partial class Module1
     }
 
     /// <summary>CString assignment: frees the old chars and holds a copy of text.</summary>
-    internal static unsafe void cms(ATL.ax* str, string text)
+    internal static unsafe void cms(ATL.CStringT* str, string text)
     {
         free((void*)str->m_pszData);
         str->m_pszData = text.Length == 0 ? 0 : (int)cstr(text);

@@ -62,13 +62,13 @@ internal struct CArchive
 
 // CArray of CBaselineElement: data pointer at +4, size at +8, allocated size at +12, grow-by at +16.
 [StructLayout(LayoutKind.Sequential, Size = 20)]
-internal struct bc
+internal struct CArray
 {
 }
 
-// CList: count at +12.
+// CMap: count at +12.
 [StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct bd
+internal struct CMap
 {
 }
 
@@ -82,24 +82,19 @@ internal struct _SECURITY_ATTRIBUTES
 namespace ATL
 {
     // CString: a 32-bit pointer to NUL-terminated chars, 0 when empty.
-    internal struct ax
+    internal struct CStringT
     {
         public int m_pszData;
     }
 
-    internal struct ay
+    internal struct CSimpleStringT
     {
         public int m_pszData;
     }
 
-    // Temporary buffers: the data pointer at +0, pointing to +4 when the data is held inline.
+    // Temporary buffer of T: the data pointer at +0, pointing to +4 when the data is held inline.
     [StructLayout(LayoutKind.Sequential, Size = 260)]
-    internal struct bm
-    {
-    }
-
-    [StructLayout(LayoutKind.Sequential, Size = 260)]
-    internal struct bl
+    internal struct CTempBuffer<T> where T : unmanaged
     {
     }
 

@@ -149,9 +149,9 @@ partial class Module1
         *value = number;
     }
 
-    internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.ax* value)
+    internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
     {
-        string text = exchange(pDX, nIDC, ansi(cmg((ATL.ay*)value)));
+        string text = exchange(pDX, nIDC, ansi(cmg((ATL.CSimpleStringT*)value)));
         if (text != null)
             cms(value, text);
     }
