@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 partial class Module1
 {
-    internal static unsafe void bid(CBaseline4MarkGeomDlg* dialog, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CBaseline4MarkGeomDlg* dialog, CDataExchange* pDX)
     {
         DDX_Text(pDX, 1061, (ATL.CStringT*)((nint)dialog + 148));
         DDX_Text(pDX, 1047, (int*)((nint)dialog + 248));
@@ -21,12 +21,12 @@ partial class Module1
         double* error23, distance23, error13, distance13, error12, distance12, error3, distance3, error2, distance2, error1;
         double* distance1 = (double*)((nint)dialog + 152);
         DDX_Meters(pDX, 1060, distance1, (eMode)0);
-        // The flag at offset 328 gates every range and standard-error check in this exchange. bik
-        // clears it and bil sets it before calling cmb, so only the bil path validates the
-        // entries.
+        // The flag at offset 328 gates every range and standard-error check in this exchange.
+        // OnSaveUnvalidated clears it and OnSaveValidated sets it before calling UpdateData, so only
+        // the OnSaveValidated path validates the entries.
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance1, bih(dialog, 1), bii(dialog, 1));
+            DDV_MinMaxMeters(pDX, distance1, LowerBound(dialog, 1), UpperBound(dialog, 1));
         }
         error1 = (double*)((nint)dialog + 200);
         DDX_StdError(pDX, 1062, error1);
@@ -38,7 +38,7 @@ partial class Module1
         DDX_Meters(pDX, 1066, distance2, (eMode)0);
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance2, bih(dialog, 2), bii(dialog, 2));
+            DDV_MinMaxMeters(pDX, distance2, LowerBound(dialog, 2), UpperBound(dialog, 2));
         }
         error2 = (double*)((nint)dialog + 208);
         DDX_StdError(pDX, 1122, error2);
@@ -50,7 +50,7 @@ partial class Module1
         DDX_Meters(pDX, 1071, distance3, (eMode)0);
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance3, bih(dialog, 3), bii(dialog, 3));
+            DDV_MinMaxMeters(pDX, distance3, LowerBound(dialog, 3), UpperBound(dialog, 3));
         }
         error3 = (double*)((nint)dialog + 216);
         DDX_StdError(pDX, 1073, error3);
@@ -62,7 +62,7 @@ partial class Module1
         DDX_Meters(pDX, 1097, distance12, (eMode)0);
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance12, bih(dialog, 12), bii(dialog, 12));
+            DDV_MinMaxMeters(pDX, distance12, LowerBound(dialog, 12), UpperBound(dialog, 12));
         }
         error12 = (double*)((nint)dialog + 224);
         DDX_StdError(pDX, 1119, error12);
@@ -74,7 +74,7 @@ partial class Module1
         DDX_Meters(pDX, 1106, distance13, (eMode)0);
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance13, bih(dialog, 13), bii(dialog, 13));
+            DDV_MinMaxMeters(pDX, distance13, LowerBound(dialog, 13), UpperBound(dialog, 13));
         }
         error13 = (double*)((nint)dialog + 232);
         DDX_StdError(pDX, 1112, error13);
@@ -86,7 +86,7 @@ partial class Module1
         DDX_Meters(pDX, 1108, distance23, (eMode)0);
         if (*(byte*)((nint)dialog + 328) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance23, bih(dialog, 23), bii(dialog, 23));
+            DDV_MinMaxMeters(pDX, distance23, LowerBound(dialog, 23), UpperBound(dialog, 23));
         }
         error23 = (double*)((nint)dialog + 240);
         DDX_StdError(pDX, 1114, error23);
@@ -96,64 +96,64 @@ partial class Module1
         }
     }
 
-    internal static unsafe AFX_MSGMAP* bie(CBaseline4MarkGeomDlg* dialog)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CBaseline4MarkGeomDlg* dialog)
     {
-        return bif();
+        return CBaseline4MarkGeomDlg_GetThisMessageMap();
     }
 
-    internal static unsafe void bik(CBaseline4MarkGeomDlg* dialog)
+    internal static unsafe void OnSaveUnvalidated(CBaseline4MarkGeomDlg* dialog)
     {
         *(sbyte*)((nint)dialog + 328) = 0;
-        // The flag has to be written before cmb runs, because the exchange reads it. cma is
-        // reached only when cmb returns non-zero.
-        if (cmb((CWnd*)dialog, 1) != 0)
+        // The flag has to be written before UpdateData runs, because the exchange reads it. EndDialog is
+        // reached only when UpdateData returns non-zero.
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 7);
+            EndDialog((CDialog*)dialog, 7);
         }
     }
 
-    internal static unsafe void bil(CBaseline4MarkGeomDlg* dialog)
+    internal static unsafe void OnSaveValidated(CBaseline4MarkGeomDlg* dialog)
     {
         *(sbyte*)((nint)dialog + 328) = 1;
-        if (cmb((CWnd*)dialog, 1) != 0)
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 8);
+            EndDialog((CDialog*)dialog, 8);
         }
     }
 
-    internal static unsafe int bin(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
+    internal static unsafe int Create(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
     {
-        return bin(dialog, (ushort)nIDTemplate, pParentWnd);
+        return Create(dialog, (ushort)nIDTemplate, pParentWnd);
     }
 
-    internal static unsafe void bio(CWnd* window)
+    internal static unsafe void Enable(CWnd* window)
     {
         EnableWindow(*(int*)((nint)window + 32), 1);
     }
 
-    internal static unsafe void bip(CWnd* window)
+    internal static unsafe void Disable(CWnd* window)
     {
         EnableWindow(*(int*)((nint)window + 32), 0);
     }
 
-    internal static unsafe void biq(CObject* obj, CDumpContext* dc)
+    internal static unsafe void Dump(CObject* obj, CDumpContext* dc)
     {
     }
 
-    internal static unsafe void bir(CObject* obj)
+    internal static unsafe void AssertValid(CObject* obj)
     {
     }
 
-    internal static unsafe void bis(CObject* obj, CArchive* ar)
+    internal static unsafe void Serialize(CObject* obj, CArchive* ar)
     {
     }
 
     /// <summary>
     /// Raises _X to an integer power by repeated squaring, reading the exponent's bits from the
-    /// lowest up. A negative _Y uses its magnitude and returns the reciprocal, so bit(2, -3) = 1 /
+    /// lowest up. A negative _Y uses its magnitude and returns the reciprocal, so _Pow_int(2, -3) = 1 /
     /// 8 = 0.125. A _Y of 0 gives 1 for any _X, including 0.
     /// </summary>
-    internal static double bit(double _X, int _Y)
+    internal static double _Pow_int(double _X, int _Y)
     {
         uint exponent;
 
@@ -201,21 +201,21 @@ partial class Module1
 
     internal static double pow(double _X, int _Y)
     {
-        return Module1.bit(_X, _Y);
+        return Module1._Pow_int(_X, _Y);
     }
 
-    internal static unsafe int biu(CWnd* window, uint message, uint wParam, int lParam)
+    internal static unsafe int SendMessage(CWnd* window, uint message, uint wParam, int lParam)
     {
         return SendMessageA(*(int*)((nint)window + 32), message, wParam, lParam);
     }
 
-    internal static unsafe void bix(CWnd* window, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CWnd* window, CDataExchange* pDX)
     {
     }
 
-    internal static unsafe AFX_MSGMAP* bjc(CBaseline4MarkStaDlg* dialog)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CBaseline4MarkStaDlg* dialog)
     {
-        return bjd();
+        return CBaseline4MarkStaDlg_GetThisMessageMap();
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ partial class Module1
     /// 200. atMark 20 gives 100 - 3.6 = 96.4. atMark 50 gives 0.5 * 50 + 100 - 3.5 = 121.5. Any
     /// other atMark uses the steeper slope, here 0.6. A mark1 or mark2 of zero divides by zero.
     /// </summary>
-    internal static unsafe double bjf(CBaseline4MarkStaDlg* dialog, int atMark)
+    internal static unsafe double LowerLimit(CBaseline4MarkStaDlg* dialog, int atMark)
     {
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
@@ -253,7 +253,7 @@ partial class Module1
     /// With the same values, atMark 20 gives 20 * 0.12 + 100 = 102.4. Any atMark other than mark1
     /// or mark2 falls to the third mark at offset 180 and the value at 200, whatever atMark is.
     /// </summary>
-    internal static unsafe double bjg(CBaseline4MarkStaDlg* dialog, int atMark)
+    internal static unsafe double UpperLimit(CBaseline4MarkStaDlg* dialog, int atMark)
     {
         int mark2;
         int mark1 = *(int*)((nint)dialog + 172);
@@ -276,18 +276,18 @@ partial class Module1
         // For example, station 0 gives ceil(51.84) = 52, station 1 gives ceil(149.2992) = 150, and
         // station 2 gives ceil(429.98...) = 430. A station above int.MaxValue turns negative on
         // the cast, and bit then returns a reciprocal.
-        return (uint)System.Math.Ceiling(Module1.bit(2.88, (int)station) * 51.84);
+        return (uint)System.Math.Ceiling(Module1._Pow_int(2.88, (int)station) * 51.84);
     }
 
-    internal static unsafe void bji(CBaseline4MarkStaDlg* dialog)
+    internal static unsafe void OnSave(CBaseline4MarkStaDlg* dialog)
     {
-        if (cmb((CWnd*)dialog, 1) != 0)
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 3);
+            EndDialog((CDialog*)dialog, 3);
         }
     }
 
-    internal static unsafe __POSITION* bjk(CMap* map)
+    internal static unsafe __POSITION* GetStartPosition(CMap* map)
     {
         int position = 0;
         // Returns a null position for an empty map and -1 (all bits set) otherwise. The value
@@ -300,10 +300,10 @@ partial class Module1
         return (__POSITION*)position;
     }
 
-    internal static void bjo(int hr)
+    internal static void AtlThrowImpl(int hr)
     {
         // This single HRESULT becomes a memory exception and every other value becomes an OLE
-        // exception. blg and blh pass the same value when malloc fails.
+        // exception. Both AllocateHeap overloads pass the same value when malloc fails.
         if (hr == -2147024882)
         {
             AfxThrowMemoryException();
@@ -312,7 +312,7 @@ partial class Module1
         AfxThrowOleException(hr);
     }
 
-    internal static unsafe void bjs(CBaseline5MarkGeomDlg* dialog, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CBaseline5MarkGeomDlg* dialog, CDataExchange* pDX)
     {
         DDX_Text(pDX, 1061, (ATL.CStringT*)((nint)dialog + 148));
         DDX_Text(pDX, 1057, (int*)((nint)dialog + 312));
@@ -338,11 +338,11 @@ partial class Module1
         double* error34, distance34, error24, distance24, error23, distance23, error14, distance14, error13, distance13, error12, distance12, error4, distance4, error3, distance3, error2, distance2, error1;
         double* distance1 = (double*)((nint)dialog + 152);
         DDX_Meters(pDX, 1060, distance1, (eMode)0);
-        // The flag at offset 432 gates every check below in the same way. bjz clears it and bka
-        // sets it before calling cmb.
+        // The flag at offset 432 gates every check below in the same way. OnSaveUnvalidated clears it
+        // and OnSaveValidated sets it before calling UpdateData.
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance1, bjw(dialog, 1), bjx(dialog, 1));
+            DDV_MinMaxMeters(pDX, distance1, LowerBound(dialog, 1), UpperBound(dialog, 1));
         }
         error1 = (double*)((nint)dialog + 232);
         DDX_StdError(pDX, 1062, error1);
@@ -354,7 +354,7 @@ partial class Module1
         DDX_Meters(pDX, 1066, distance2, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance2, bjw(dialog, 2), bjx(dialog, 2));
+            DDV_MinMaxMeters(pDX, distance2, LowerBound(dialog, 2), UpperBound(dialog, 2));
         }
         error2 = (double*)((nint)dialog + 240);
         DDX_StdError(pDX, 1122, error2);
@@ -366,7 +366,7 @@ partial class Module1
         DDX_Meters(pDX, 1071, distance3, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance3, bjw(dialog, 3), bjx(dialog, 3));
+            DDV_MinMaxMeters(pDX, distance3, LowerBound(dialog, 3), UpperBound(dialog, 3));
         }
         error3 = (double*)((nint)dialog + 248);
         DDX_StdError(pDX, 1073, error3);
@@ -378,7 +378,7 @@ partial class Module1
         DDX_Meters(pDX, 1083, distance4, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance4, bjw(dialog, 4), bjx(dialog, 4));
+            DDV_MinMaxMeters(pDX, distance4, LowerBound(dialog, 4), UpperBound(dialog, 4));
         }
         error4 = (double*)((nint)dialog + 256);
         DDX_StdError(pDX, 1085, error4);
@@ -390,7 +390,7 @@ partial class Module1
         DDX_Meters(pDX, 1097, distance12, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance12, bjw(dialog, 12), bjx(dialog, 12));
+            DDV_MinMaxMeters(pDX, distance12, LowerBound(dialog, 12), UpperBound(dialog, 12));
         }
         error12 = (double*)((nint)dialog + 264);
         DDX_StdError(pDX, 1119, error12);
@@ -402,7 +402,7 @@ partial class Module1
         DDX_Meters(pDX, 1106, distance13, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance13, bjw(dialog, 13), bjx(dialog, 13));
+            DDV_MinMaxMeters(pDX, distance13, LowerBound(dialog, 13), UpperBound(dialog, 13));
         }
         error13 = (double*)((nint)dialog + 272);
         DDX_StdError(pDX, 1112, error13);
@@ -414,7 +414,7 @@ partial class Module1
         DDX_Meters(pDX, 1105, distance14, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance14, bjw(dialog, 14), bjx(dialog, 14));
+            DDV_MinMaxMeters(pDX, distance14, LowerBound(dialog, 14), UpperBound(dialog, 14));
         }
         error14 = (double*)((nint)dialog + 280);
         DDX_StdError(pDX, 1117, error14);
@@ -426,7 +426,7 @@ partial class Module1
         DDX_Meters(pDX, 1108, distance23, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance23, bjw(dialog, 23), bjx(dialog, 23));
+            DDV_MinMaxMeters(pDX, distance23, LowerBound(dialog, 23), UpperBound(dialog, 23));
         }
         error23 = (double*)((nint)dialog + 288);
         DDX_StdError(pDX, 1114, error23);
@@ -438,7 +438,7 @@ partial class Module1
         DDX_Meters(pDX, 1109, distance24, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance24, bjw(dialog, 24), bjx(dialog, 24));
+            DDV_MinMaxMeters(pDX, distance24, LowerBound(dialog, 24), UpperBound(dialog, 24));
         }
         error24 = (double*)((nint)dialog + 296);
         DDX_StdError(pDX, 1115, error24);
@@ -450,7 +450,7 @@ partial class Module1
         DDX_Meters(pDX, 1169, distance34, (eMode)0);
         if (*(byte*)((nint)dialog + 432) != 0)
         {
-            DDV_MinMaxMeters(pDX, distance34, bjw(dialog, 34), bjx(dialog, 34));
+            DDV_MinMaxMeters(pDX, distance34, LowerBound(dialog, 34), UpperBound(dialog, 34));
         }
         error34 = (double*)((nint)dialog + 304);
         DDX_StdError(pDX, 1116, error34);
@@ -460,40 +460,40 @@ partial class Module1
         }
     }
 
-    internal static unsafe AFX_MSGMAP* bjt(CBaseline5MarkGeomDlg* dialog)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CBaseline5MarkGeomDlg* dialog)
     {
-        return bju();
+        return CBaseline5MarkGeomDlg_GetThisMessageMap();
     }
 
-    internal static unsafe void bjz(CBaseline5MarkGeomDlg* dialog)
+    internal static unsafe void OnSaveUnvalidated(CBaseline5MarkGeomDlg* dialog)
     {
         *(sbyte*)((nint)dialog + 432) = 0;
-        if (cmb((CWnd*)dialog, 1) != 0)
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 7);
+            EndDialog((CDialog*)dialog, 7);
         }
     }
 
-    internal static unsafe void bka(CBaseline5MarkGeomDlg* dialog)
+    internal static unsafe void OnSaveValidated(CBaseline5MarkGeomDlg* dialog)
     {
         *(sbyte*)((nint)dialog + 432) = 1;
-        // The flag is set before cmb so the exchange applies the range and standard-error checks.
-        if (cmb((CWnd*)dialog, 1) != 0)
+        // The flag is set before UpdateData so the exchange applies the range and standard-error checks.
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 8);
+            EndDialog((CDialog*)dialog, 8);
         }
     }
 
-    internal static unsafe AFX_MSGMAP* bkg(CBaseline5MarkStaDlg* dialog)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CBaseline5MarkStaDlg* dialog)
     {
-        return bkh();
+        return CBaseline5MarkStaDlg_GetThisMessageMap();
     }
 
     /// <summary>
-    /// Five-mark form of bjf: 0.12 per unit at the first mark and 2.5 subtracted elsewhere. At
+    /// Five-mark form of LowerLimit: 0.12 per unit at the first mark and 2.5 subtracted elsewhere. At
     /// mark3 only the first two slopes compete; past it the largest of the three is used.
     /// </summary>
-    internal static unsafe double bkj(CBaseline5MarkStaDlg* dialog, int atMark)
+    internal static unsafe double LowerLimit(CBaseline5MarkStaDlg* dialog, int atMark)
     {
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
@@ -544,7 +544,7 @@ partial class Module1
     /// Any atMark that matches none of the first three marks uses the fourth mark at offset 184 and
     /// the value at 216.
     /// </summary>
-    internal static unsafe double bkk(CBaseline5MarkStaDlg* dialog, int atMark)
+    internal static unsafe double UpperLimit(CBaseline5MarkStaDlg* dialog, int atMark)
     {
         int mark3, mark2;
         int mark1 = *(int*)((nint)dialog + 172);
@@ -571,18 +571,18 @@ partial class Module1
     internal static unsafe uint bkl(CBaseline5MarkStaDlg* dialog, uint station)
     {
         // Same formula as bjh: station 1 gives ceil(2.88 * 51.84) = 150.
-        return (uint)System.Math.Ceiling(Module1.bit(2.88, (int)station) * 51.84);
+        return (uint)System.Math.Ceiling(Module1._Pow_int(2.88, (int)station) * 51.84);
     }
 
-    internal static unsafe void bkm(CBaseline5MarkStaDlg* dialog)
+    internal static unsafe void OnSave(CBaseline5MarkStaDlg* dialog)
     {
-        if (cmb((CWnd*)dialog, 1) != 0)
+        if (UpdateData((CWnd*)dialog, 1) != 0)
         {
-            cma((CDialog*)dialog, 3);
+            EndDialog((CDialog*)dialog, 3);
         }
     }
 
-    internal static unsafe void bkr(CBaselineArrayObj* array, int nStations)
+    internal static unsafe void SetStationCount(CBaselineArrayObj* array, int nStations)
     {
         uint exponent;
         double power, factor;
@@ -609,13 +609,13 @@ partial class Module1
         // power is nStations squared, so this passes n(n - 1) / 2, the number of distinct mark
         // pairs: 4 stations give 6 and 5 give 10. n * n - n is always even, so the division drops
         // nothing.
-        bky((CArray*)array, (int)(power - count) / 2, -1);
+        SetSize((CArray*)array, (int)(power - count) / 2, -1);
     }
 
-    internal static unsafe int bkw(CBaselineArrayObj* array)
+    internal static unsafe int GetStationCount(CBaselineArrayObj* array)
     {
         int count;
-        // This reverses the pair count from bkr. Only a size of exactly 6 (four marks) reads as 4;
+        // This reverses the pair count from SetStationCount. Only a size of exactly 6 (four marks) reads as 4;
         // every other size, including 10 and 0, reads as 5.
         if (*(int*)((nint)array + 8) != 6)
         {
@@ -629,13 +629,13 @@ partial class Module1
         return count;
     }
 
-    internal static unsafe void bkz(CArray* array, CArray* src)
+    internal static unsafe void Copy(CArray* array, CArray* src)
     {
         if ((nint)array != (nint)src)
         {
             // The target is sized to the source count before copying, and elements in both buffers
             // are 48 bytes apart.
-            bky(array, *(int*)((nint)src + 8), -1);
+            SetSize(array, *(int*)((nint)src + 8), -1);
             CBaselineElement* target, source;
             int remaining = *(int*)((nint)src + 8);
             source = (CBaselineElement*)*(int*)((nint)src + 4);
@@ -653,7 +653,7 @@ partial class Module1
                     remaining--;
                     CBaselineElement* current = target;
                     target = (CBaselineElement*)((nint)target + 48);
-                    blz(current, source);
+                    Assign(current, source);
                     source = (CBaselineElement*)((nint)source + 48);
                 }
                 while (remaining != 0);
@@ -661,7 +661,7 @@ partial class Module1
         }
     }
 
-    internal static unsafe CBaselineElement* bla(CArray* array, int nIndex)
+    internal static unsafe CBaselineElement* ElementAt(CArray* array, int nIndex)
     {
         // Valid indices run from 0 to count - 1, where the count is at offset 8 and the buffer at
         // offset 4. Anything else, negative values included, throws.
@@ -674,9 +674,9 @@ partial class Module1
         return null;
     }
 
-    internal static unsafe CBaselineElement* cto(CArray* array, int nIndex)
+    internal static unsafe CBaselineElement* GetAt(CArray* array, int nIndex)
     {
-        // Same bounds rule as bla: elements are 48 bytes apart and out-of-range indices throw.
+        // Same bounds rule as ElementAt: elements are 48 bytes apart and out-of-range indices throw.
         if (nIndex >= 0 && nIndex < *(int*)((nint)array + 8))
         {
             return (CBaselineElement*)((nint)nIndex * 48 + *(int*)((nint)array + 4));
@@ -686,84 +686,84 @@ partial class Module1
         return null;
     }
 
-    internal static unsafe void blc(CArray* array, CArchive* ar)
+    internal static unsafe void Serialize(CArray* array, CArchive* ar)
     {
         // Bit 1 of the archive mode set means loading. The count is handled before the elements,
         // and on load the array is resized to it first, so the stored layout is the count followed
         // by the data.
         if ((*(int*)((nint)ar + 24) & 1) == 0)
         {
-            cmy(ar, (uint)*(int*)((nint)array + 8));
+            WriteCount(ar, (uint)*(int*)((nint)array + 8));
         }
         else
         {
-            uint count = cmx(ar);
-            bky(array, (int)count, -1);
+            uint count = ReadCount(ar);
+            SetSize(array, (int)count, -1);
         }
 
-        bma(ar, *(int*)((nint)array + 4), *(int*)((nint)array + 8));
+        SerializeElements(ar, *(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
 
-    internal static unsafe CArchive* bld(CArchive* ar, ATL.CStringT* str)
+    internal static unsafe CArchive* Store(CArchive* ar, ATL.CStringT* str)
     {
         // The length is written first, then the same count taken from the string's buffer.
-        AfxWriteStringLength(ar, (uint)cnd((ATL.CSimpleStringT*)str), 0);
-        cmw(ar, (void*)cmg((ATL.CSimpleStringT*)str), (uint)cnd((ATL.CSimpleStringT*)str));
+        AfxWriteStringLength(ar, (uint)GetLength((ATL.CSimpleStringT*)str), 0);
+        Write(ar, (void*)GetString((ATL.CSimpleStringT*)str), (uint)GetLength((ATL.CSimpleStringT*)str));
         return ar;
     }
 
-    internal static unsafe void blg(ATL.CTempBuffer<ushort>* buffer, uint nBytes)
+    internal static unsafe void AllocateHeap(ATL.CTempBuffer<ushort>* buffer, uint nBytes)
     {
         ushort* memory = (ushort*)malloc(nBytes);
         if (memory == null)
         {
-            bjo(-2147024882);
+            AtlThrowImpl(-2147024882);
         }
 
         *(ushort**)buffer = memory;
     }
 
-    internal static unsafe void blh(ATL.CTempBuffer<sbyte>* buffer, uint nBytes)
+    internal static unsafe void AllocateHeap(ATL.CTempBuffer<sbyte>* buffer, uint nBytes)
     {
         sbyte* memory = (sbyte*)malloc(nBytes);
         if (memory == null)
         {
-            bjo(-2147024882);
+            AtlThrowImpl(-2147024882);
         }
 
         *(sbyte**)buffer = memory;
     }
 
-    internal static unsafe void bli(ATL.CTempBuffer<ushort>* buffer)
+    internal static unsafe void FreeHeap(ATL.CTempBuffer<ushort>* buffer)
     {
         free(*(void**)buffer);
     }
 
-    internal static unsafe void blj(ATL.CTempBuffer<ushort>* buffer)
+    internal static unsafe void Destruct(ATL.CTempBuffer<ushort>* buffer)
     {
         // The buffer's pointer is stored at its start. When it points just past itself, at offset
         // 4, the data is held inline and must not be passed to free.
         if (!(*(int*)buffer == (nint)buffer + 4))
         {
-            bli(buffer);
+            FreeHeap(buffer);
         }
     }
 
-    internal static unsafe void blk(ATL.CTempBuffer<sbyte>* buffer)
+    internal static unsafe void FreeHeap(ATL.CTempBuffer<sbyte>* buffer)
     {
         free(*(void**)buffer);
     }
 
-    internal static unsafe void bll(ATL.CTempBuffer<sbyte>* buffer)
+    internal static unsafe void Destruct(ATL.CTempBuffer<sbyte>* buffer)
     {
-        // Same inline check as blj: a pointer to offset 4 of the buffer itself is never freed.
+        // Same inline check as the other Destruct: a pointer to offset 4 of the buffer itself is never freed.
         if (!(*(int*)buffer == (nint)buffer + 4))
         {
-            blk(buffer);
+            FreeHeap(buffer);
         }
     }
 
-    internal static unsafe void blm(void* _S1, uint _S1max, void* _S2, uint _N)
+    internal static unsafe void Checked_memcpy_s(void* _S1, uint _S1max, void* _S2, uint _N)
     {
         int result = memcpy_s(_S1, _S1max, _S2, _N);
         // memcpy_s codes 0 and 80 both return normally. Code 12 raises a memory exception and any
@@ -790,7 +790,7 @@ partial class Module1
     /// with status 0 are compared by value, two with status 2 count as equal, and two with any
     /// other matching status always differ.
     /// </summary>
-    internal static unsafe bool bln(ATL.COleDateTime* self, ATL.COleDateTime* date)
+    internal static unsafe bool NotEqual(ATL.COleDateTime* self, ATL.COleDateTime* date)
     {
         int status = *(int*)((nint)self + 8);
         int result = 1;
@@ -815,9 +815,9 @@ partial class Module1
         return result != 0;
     }
 
-    internal static unsafe CObject* blq()
+    internal static unsafe CObject* CBaselineElement_CreateObject()
     {
-        // If constructing the element throws, the finally block releases the 48 bytes through bmd.
+        // If constructing the element throws, the finally block releases the 48 bytes through CObject_delete.
         // A null allocation returns null without constructing.
         CBaselineElement* memory = (CBaselineElement*)@new(48u);
         bool constructed = false;
@@ -826,7 +826,7 @@ partial class Module1
         {
             if (memory != null)
             {
-                element = blw(memory);
+                element = Construct(memory);
             }
             else
             {
@@ -839,26 +839,26 @@ partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor(&bmd, (void*)memory);
+                ___CxxCallUnwindDelDtor(&CObject_delete, (void*)memory);
             }
         }
 
         return (CObject*)element;
     }
 
-    internal static unsafe CRuntimeClass* blr()
+    internal static unsafe CRuntimeClass* CBaselineElement_GetBaseClass()
     {
-        return cnf();
+        return CObject_GetThisClass();
     }
 
-    internal static unsafe void blu()
+    internal static unsafe void CBaselineElement_ClassInit()
     {
-        AfxClassInit(Module1.bls());
+        AfxClassInit(Module1.CBaselineElement_GetThisClass());
     }
 
-    internal static unsafe CArchive* blv(CArchive* ar, CBaselineElement** pOb)
+    internal static unsafe CArchive* Load(CArchive* ar, CBaselineElement** pOb)
     {
-        *pOb = (CBaselineElement*)cne(ar, Module1.bls());
+        *pOb = (CBaselineElement*)ReadObject(ar, Module1.CBaselineElement_GetThisClass());
         return ar;
     }
 
@@ -866,7 +866,7 @@ partial class Module1
     /// Copies only the fields at offsets 4 to 40. The first four bytes of the target and offset 12
     /// are not copied.
     /// </summary>
-    internal static unsafe CBaselineElement* blz(CBaselineElement* target, CBaselineElement* element)
+    internal static unsafe CBaselineElement* Assign(CBaselineElement* target, CBaselineElement* element)
     {
         *(int*)((nint)target + 4) = *(int*)((nint)element + 4);
         *(int*)((nint)target + 8) = *(int*)((nint)element + 8);
@@ -877,35 +877,35 @@ partial class Module1
         return target;
     }
 
-    internal static unsafe void bmb(CBaselineElement* element, CArchive* ar)
+    internal static unsafe void Serialize(CBaselineElement* element, CArchive* ar)
     {
         // Storing and loading must list the six fields in the same order, because that order is
         // the file layout. Changing only one side makes existing project files read wrongly.
         if ((*(int*)((nint)ar + 24) & 1) == 0)
         {
-            blp(ar, *(int*)((nint)element + 4));
-            blp(ar, *(int*)((nint)element + 8));
-            blp(ar, *(double*)((nint)element + 16));
-            blp(ar, *(double*)((nint)element + 24));
-            blp(ar, *(double*)((nint)element + 32));
-            blp(ar, *(double*)((nint)element + 40));
+            Store(ar, *(int*)((nint)element + 4));
+            Store(ar, *(int*)((nint)element + 8));
+            Store(ar, *(double*)((nint)element + 16));
+            Store(ar, *(double*)((nint)element + 24));
+            Store(ar, *(double*)((nint)element + 32));
+            Store(ar, *(double*)((nint)element + 40));
         }
         else
         {
-            blo(ar, (int*)((nint)element + 4));
-            blo(ar, (int*)((nint)element + 8));
-            blo(ar, (double*)((nint)element + 16));
-            blo(ar, (double*)((nint)element + 24));
-            blo(ar, (double*)((nint)element + 32));
-            blo(ar, (double*)((nint)element + 40));
+            Load(ar, (int*)((nint)element + 4));
+            Load(ar, (int*)((nint)element + 8));
+            Load(ar, (double*)((nint)element + 16));
+            Load(ar, (double*)((nint)element + 24));
+            Load(ar, (double*)((nint)element + 32));
+            Load(ar, (double*)((nint)element + 40));
         }
     }
 
-    internal static unsafe double bmc(CBaselineElement* element)
+    internal static unsafe double GetHorizontalDistance(CBaselineElement* element)
     {
         uint offsetExponent, distanceExponent;
         double offsetSquared, offset, distanceSquared;
-        // Each loop below is bit() inlined with exponent 2, so it just squares its value.
+        // Each loop below is _Pow_int() inlined with exponent 2, so it just squares its value.
         double distance = *(double*)((nint)element + 32);
         distanceExponent = 2u;
         distanceSquared = 1d;
@@ -950,23 +950,23 @@ partial class Module1
         return System.Math.Sqrt(distanceSquared - offsetSquared);
     }
 
-    internal static unsafe void bmd(void* p)
+    internal static unsafe void CObject_delete(void* p)
     {
         Module1.delete(p);
     }
 
-    internal static unsafe bool bmo(ATL.CStringT* str1, sbyte* psz2)
+    internal static unsafe bool Equal(ATL.CStringT* str1, sbyte* psz2)
     {
-        return cmn(str1, psz2) == 0;
+        return Compare(str1, psz2) == 0;
     }
 
     /// <summary>
-    /// Returns true when the strings differ, the opposite of bmo.
+    /// Returns true when the strings differ, the opposite of Equal.
     /// </summary>
-    internal static unsafe bool bmp(ATL.CStringT* str1, ATL.CStringT* str2)
+    internal static unsafe bool NotEqual(ATL.CStringT* str1, ATL.CStringT* str2)
     {
         int result;
-        if (cmn(str1, cmg((ATL.CSimpleStringT*)str2)) == 0)
+        if (Compare(str1, GetString((ATL.CSimpleStringT*)str2)) == 0)
         {
             result = 0;
         }
@@ -978,7 +978,7 @@ partial class Module1
         return result != 0;
     }
 
-    internal static unsafe int bna(ATL.CStringT* pElement1, sbyte** pElement2)
+    internal static unsafe int CompareElements(ATL.CStringT* pElement1, sbyte** pElement2)
     {
         // A null on either side throws; equal strings give 1.
         if (pElement1 == null || pElement2 == null)
@@ -987,7 +987,7 @@ partial class Module1
         }
 
         sbyte* psz2 = *pElement2;
-        return cmn(pElement1, psz2) == 0 ? 1 : 0;
+        return Compare(pElement1, psz2) == 0 ? 1 : 0;
     }
 
     internal static unsafe int CreateDirectory(sbyte* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes)
@@ -1003,19 +1003,19 @@ partial class Module1
         return CalibrateServices.ActivationService.ProductIsActivated() ? 1 : 0;
     }
 
-    internal static unsafe AFX_MSGMAP* bnb(CCalibrateApp* app)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CCalibrateApp* app)
     {
-        return bnc();
+        return CCalibrateApp_GetThisMessageMap();
     }
 
-    internal static unsafe void bnl(CAboutDlg* dialog, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CAboutDlg* dialog, CDataExchange* pDX)
     {
         DDX_Text(pDX, 1275, (ATL.CStringT*)((nint)dialog + 148));
     }
 
-    internal static unsafe AFX_MSGMAP* bnm(CAboutDlg* dialog)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CAboutDlg* dialog)
     {
-        return bnn();
+        return CAboutDlg_GetThisMessageMap();
     }
 
     internal static unsafe void bno(CAboutDlg* dialog, CCmdUI* pCmdUI)

@@ -1,6 +1,6 @@
 // Stand-in for MFC's CArchive over a file, its runtime classes (CRuntimeClass, AfxClassInit, ReadObject),
 // CArray<CBaselineElement>::SetSize and the ATL CString calls that Module1 makes. The archive keeps MFC's
-// encodings of counts and string lengths; an object is stored as its class name (as bld writes a string)
+// encodings of counts and string lengths; an object is stored as its class name (as Store writes a string)
 // followed by its Serialize data. Left out: object and schema tags, Unicode strings, buffering and
 // CArchiveException.
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ partial class Module1
     private static unsafe sbyte* emptyString;
 
     /// <summary>CArchive on a file: nMode 0 stores (the file is created), 1 loads.</summary>
-    internal static unsafe CArchive* cmq(string path, int nMode)
+    internal static unsafe CArchive* OpenArchive(string path, int nMode)
     {
         CArchive* ar = (CArchive*)@new((uint)sizeof(CArchive));
         *(int*)ar = archives.Count + 1;
@@ -26,13 +26,13 @@ partial class Module1
     }
 
     /// <summary>CArchive::Close: closes the file and frees the archive.</summary>
-    internal static unsafe void cmr(CArchive* ar)
+    internal static unsafe void Close(CArchive* ar)
     {
         archives[*(int*)ar].Dispose();
         free(ar);
     }
 
-    internal static unsafe void cmw(CArchive* ar, void* lpBuf, uint nMax)
+    internal static unsafe void Write(CArchive* ar, void* lpBuf, uint nMax)
     {
         byte[] data = new byte[nMax];
         Marshal.Copy((nint)lpBuf, data, 0, (int)nMax);
@@ -40,7 +40,7 @@ partial class Module1
     }
 
     /// <summary>CArchive::Read: returns the number of bytes read.</summary>
-    internal static unsafe uint cmv(CArchive* ar, void* lpBuf, uint nMax)
+    internal static unsafe uint Read(CArchive* ar, void* lpBuf, uint nMax)
     {
         byte[] data = new byte[nMax];
         int read = archives[*(int*)ar].Read(data, 0, (int)nMax);
@@ -48,48 +48,48 @@ partial class Module1
         return (uint)read;
     }
 
-    internal static unsafe CArchive* blp(CArchive* ar, int i)
+    internal static unsafe CArchive* Store(CArchive* ar, int i)
     {
-        cmw(ar, &i, 4);
+        Write(ar, &i, 4);
         return ar;
     }
 
-    internal static unsafe CArchive* blp(CArchive* ar, double d)
+    internal static unsafe CArchive* Store(CArchive* ar, double d)
     {
-        cmw(ar, &d, 8);
+        Write(ar, &d, 8);
         return ar;
     }
 
-    internal static unsafe CArchive* blo(CArchive* ar, int* i)
+    internal static unsafe CArchive* Load(CArchive* ar, int* i)
     {
-        cmv(ar, i, 4);
+        Read(ar, i, 4);
         return ar;
     }
 
-    internal static unsafe CArchive* blo(CArchive* ar, double* d)
+    internal static unsafe CArchive* Load(CArchive* ar, double* d)
     {
-        cmv(ar, d, 8);
+        Read(ar, d, 8);
         return ar;
     }
 
     /// <summary>CArchive::WriteCount: a WORD, or 0xFFFF and a DWORD.</summary>
-    internal static unsafe void cmy(CArchive* ar, uint dwCount)
+    internal static unsafe void WriteCount(CArchive* ar, uint dwCount)
     {
         ushort word = (ushort)System.Math.Min(dwCount, 0xFFFFu);
-        cmw(ar, &word, 2);
+        Write(ar, &word, 2);
         if (word == 0xFFFF)
-            cmw(ar, &dwCount, 4);
+            Write(ar, &dwCount, 4);
     }
 
     /// <summary>CArchive::ReadCount.</summary>
-    internal static unsafe uint cmx(CArchive* ar)
+    internal static unsafe uint ReadCount(CArchive* ar)
     {
         ushort word = 0;
         uint dwCount = 0;
-        cmv(ar, &word, 2);
+        Read(ar, &word, 2);
         if (word != 0xFFFF)
             return word;
-        cmv(ar, &dwCount, 4);
+        Read(ar, &dwCount, 4);
         return dwCount;
     }
 
@@ -98,11 +98,11 @@ partial class Module1
     {
         byte marker = (byte)System.Math.Min(nLength, 0xFFu);
         ushort word = (ushort)System.Math.Min(nLength, 0xFFFFu);
-        cmw(ar, &marker, 1);
+        Write(ar, &marker, 1);
         if (marker == 0xFF)
-            cmw(ar, &word, 2);
+            Write(ar, &word, 2);
         if (marker == 0xFF && nLength >= 0xFFFE)
-            cmw(ar, &nLength, 4);
+            Write(ar, &nLength, 4);
     }
 
     internal static unsafe uint AfxReadStringLength(CArchive* ar)
@@ -110,13 +110,13 @@ partial class Module1
         byte marker = 0;
         ushort word = 0;
         uint length = 0;
-        cmv(ar, &marker, 1);
+        Read(ar, &marker, 1);
         if (marker < 0xFF)
             return marker;
-        cmv(ar, &word, 2);
+        Read(ar, &word, 2);
         if (word < 0xFFFE)
             return word;
-        cmv(ar, &length, 4);
+        Read(ar, &length, 4);
         return length;
     }
 
@@ -126,7 +126,7 @@ partial class Module1
     }
 
     /// <summary>CObject's runtime class, the base of every other.</summary>
-    internal static unsafe CRuntimeClass* cnf()
+    internal static unsafe CRuntimeClass* CObject_GetThisClass()
     {
         if (classCObject == null)
         {
@@ -138,11 +138,11 @@ partial class Module1
     }
 
     /// <summary>CArchive::ReadObject: the registered class of the stored name, created and serialized.</summary>
-    internal static unsafe CObject* cne(CArchive* ar, CRuntimeClass* pClassRefRequested)
+    internal static unsafe CObject* ReadObject(CArchive* ar, CRuntimeClass* pClassRefRequested)
     {
         byte[] name = new byte[AfxReadStringLength(ar)];
         fixed (byte* p = name)
-            cmv(ar, p, (uint)name.Length);
+            Read(ar, p, (uint)name.Length);
         foreach (int registered in classes)
         {
             CRuntimeClass* pClass = (CRuntimeClass*)registered;
@@ -163,8 +163,8 @@ partial class Module1
         return null;
     }
 
-    /// <summary>CArray::SetSize for 48-byte CBaselineElements, constructing new ones with blw.</summary>
-    internal static unsafe void bky(CArray* array, int nNewSize, int nGrowBy)
+    /// <summary>CArray::SetSize for 48-byte CBaselineElements, constructing new ones with Construct.</summary>
+    internal static unsafe void SetSize(CArray* array, int nNewSize, int nGrowBy)
     {
         int* data = (int*)((nint)array + 4), size = (int*)((nint)array + 8), maxSize = (int*)((nint)array + 12), growBy = (int*)((nint)array + 16);
         if (nGrowBy >= 0)
@@ -189,18 +189,18 @@ partial class Module1
         }
 
         for (int i = *size; i < nNewSize; i++)
-            blw((CBaselineElement*)(*data + i * 48));
+            Construct((CBaselineElement*)(*data + i * 48));
         *size = nNewSize;
     }
 
     /// <summary>CString::GetLength.</summary>
-    internal static unsafe int cnd(ATL.CSimpleStringT* str)
+    internal static unsafe int GetLength(ATL.CSimpleStringT* str)
     {
-        return strlen(cmg(str));
+        return strlen(GetString(str));
     }
 
     /// <summary>CString::GetString: the chars, "" for an empty string.</summary>
-    internal static unsafe sbyte* cmg(ATL.CSimpleStringT* str)
+    internal static unsafe sbyte* GetString(ATL.CSimpleStringT* str)
     {
         if (emptyString == null)
             emptyString = cstr("");
@@ -208,9 +208,9 @@ partial class Module1
     }
 
     /// <summary>CString::Compare: below, at or above 0 as the string sorts before, with or after psz.</summary>
-    internal static unsafe int cmn(ATL.CStringT* str, sbyte* psz)
+    internal static unsafe int Compare(ATL.CStringT* str, sbyte* psz)
     {
-        sbyte* p = cmg((ATL.CSimpleStringT*)str);
+        sbyte* p = GetString((ATL.CSimpleStringT*)str);
         while (*p != 0 && *p == *psz)
         {
             p++;
@@ -221,7 +221,7 @@ partial class Module1
     }
 
     /// <summary>CString assignment: frees the old chars and holds a copy of text.</summary>
-    internal static unsafe void cms(ATL.CStringT* str, string text)
+    internal static unsafe void SetString(ATL.CStringT* str, string text)
     {
         free((void*)str->m_pszData);
         str->m_pszData = text.Length == 0 ? 0 : (int)cstr(text);

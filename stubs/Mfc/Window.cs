@@ -2,7 +2,7 @@
 // an int handle (stored at +32 of its object) with the texts of its controls, its enabled state and the code
 // EndDialog gave it. Objects dispatch through a vtable whose address is at +0: slot 0 DoDataExchange (Serialize
 // for archived objects), slot 1 GetMessageMap. No real window is shown: message boxes print to stderr, and the
-// user's part is played through SetDlgItemTextA, GetDlgItemTextA, IsWindowEnabled, SendMessageA and cml (the
+// user's part is played through SetDlgItemTextA, GetDlgItemTextA, IsWindowEnabled, SendMessageA and GetEndCode (the
 // end code). Left out: painting, focus, dialog templates and resources, and every message but WM_COMMAND.
 using System;
 using System.Collections.Generic;
@@ -26,17 +26,17 @@ partial class Module1
     private static int lastHandle = 0x10000;
 
     /// <summary>CDialog::Create: makes the window, stores its handle at +32 and fills the controls.</summary>
-    internal static unsafe int bin(CDialog* dialog, ushort nIDTemplate, CWnd* pParentWnd)
+    internal static unsafe int Create(CDialog* dialog, ushort nIDTemplate, CWnd* pParentWnd)
     {
         int handle = ++lastHandle;
         windows[handle] = new Wnd { obj = (int)dialog };
         *(int*)((nint)dialog + 32) = handle;
-        cmb((CWnd*)dialog, 0);
+        UpdateData((CWnd*)dialog, 0);
         return 1;
     }
 
     /// <summary>CWnd::UpdateData: runs DoDataExchange (vtable slot 0); 0 when the exchange failed.</summary>
-    internal static unsafe int cmb(CWnd* window, int bSaveAndValidate)
+    internal static unsafe int UpdateData(CWnd* window, int bSaveAndValidate)
     {
         CDataExchange dx = new CDataExchange { m_bSaveAndValidate = bSaveAndValidate, m_pDlgWnd = (int)window };
         var doDataExchange = (delegate*<CWnd*, CDataExchange*, void>)*(nint*)*(int*)window;
@@ -52,25 +52,25 @@ partial class Module1
     }
 
     /// <summary>CDataExchange::Fail: ends the exchange, so UpdateData returns 0.</summary>
-    internal static unsafe void cmc(CDataExchange* pDX)
+    internal static unsafe void Fail(CDataExchange* pDX)
     {
         throw new CUserException();
     }
 
     /// <summary>CDialog::EndDialog: records the code the dialog ended with.</summary>
-    internal static unsafe void cma(CDialog* dialog, int nResult)
+    internal static unsafe void EndDialog(CDialog* dialog, int nResult)
     {
         windows[*(int*)((nint)dialog + 32)].endCode = nResult;
     }
 
     /// <summary>The code EndDialog recorded for the window, -1 while it has not ended.</summary>
-    internal static int cml(int hWnd)
+    internal static int GetEndCode(int hWnd)
     {
         return windows[hWnd].endCode;
     }
 
     /// <summary>CCmdTarget::OnCmdMsg: calls the handler that the target's message map (vtable slot 1) joins to the command.</summary>
-    internal static unsafe int cmd(void* target, uint nID, uint nCode)
+    internal static unsafe int OnCmdMsg(void* target, uint nID, uint nCode)
     {
         var getMessageMap = (delegate*<void*, AFX_MSGMAP*>)*(nint*)(*(int*)target + 8);
         for (AFX_MSGMAP_ENTRY* entry = getMessageMap(target)->lpEntries; entry->pfn != 0; entry++)
@@ -86,7 +86,7 @@ partial class Module1
     }
 
     /// <summary>A vtable in low memory holding the given function pointers; returns its address.</summary>
-    internal static unsafe int cmu(params nint[] slots)
+    internal static unsafe int NewVtable(params nint[] slots)
     {
         nint* vtable = (nint*)@new((uint)(slots.Length * sizeof(nint)));
         for (int i = 0; i < slots.Length; i++)
@@ -95,7 +95,7 @@ partial class Module1
     }
 
     /// <summary>A message map joining each command id to its handler, given as pairs (id, handler).</summary>
-    internal static unsafe AFX_MSGMAP* cmt(params nint[] commands)
+    internal static unsafe AFX_MSGMAP* NewMessageMap(params nint[] commands)
     {
         AFX_MSGMAP* map = (AFX_MSGMAP*)@new((uint)sizeof(AFX_MSGMAP));
         AFX_MSGMAP_ENTRY* entries = (AFX_MSGMAP_ENTRY*)@new((uint)((commands.Length / 2 + 1) * sizeof(AFX_MSGMAP_ENTRY)));
@@ -128,7 +128,7 @@ partial class Module1
         if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
         {
             AfxMessageBox("Please enter an integer.");
-            cmc(pDX);
+            Fail(pDX);
         }
 
         *value = number;
@@ -143,7 +143,7 @@ partial class Module1
         if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
         {
             AfxMessageBox("Please enter a number.");
-            cmc(pDX);
+            Fail(pDX);
         }
 
         *value = number;
@@ -151,9 +151,9 @@ partial class Module1
 
     internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
     {
-        string text = exchange(pDX, nIDC, ansi(cmg((ATL.CSimpleStringT*)value)));
+        string text = exchange(pDX, nIDC, ansi(GetString((ATL.CSimpleStringT*)value)));
         if (text != null)
-            cms(value, text);
+            SetString(value, text);
     }
 
     internal static int AfxMessageBox(string lpszText)
@@ -167,7 +167,7 @@ partial class Module1
         unsafe
         {
             if (Msg == WM_COMMAND)
-                cmd((void*)windows[hWnd].obj, wParam & 0xFFFF, wParam >> 16);
+                OnCmdMsg((void*)windows[hWnd].obj, wParam & 0xFFFF, wParam >> 16);
         }
 
         return 0;
