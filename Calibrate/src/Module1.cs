@@ -186,22 +186,12 @@ partial class Module1
             _X = _X * _X;
         }
 
-        double value;
-        if (_Y < 0)
-        {
-            value = 1d / result;
-        }
-        else
-        {
-            value = result;
-        }
-
-        return value;
+        return _Y < 0 ? 1d / result : result;
     }
 
     internal static double pow(double _X, int _Y)
     {
-        return Module1._Pow_int(_X, _Y);
+        return _Pow_int(_X, _Y);
     }
 
     internal static unsafe int SendMessage(CWnd* window, uint message, uint wParam, int lParam)
@@ -228,7 +218,7 @@ partial class Module1
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
         {
-            return *(double*)((nint)dialog + 184) - (double)atMark * 0.18;
+            return *(double*)((nint)dialog + 184) - atMark * 0.18;
         }
 
         double slope2, slope1;
@@ -236,17 +226,17 @@ partial class Module1
         int mark2 = *(int*)((nint)dialog + 176);
         if (atMark == mark2)
         {
-            return (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / (double)mark1 * (double)atMark + *(double*)((nint)dialog + 184) - 3.5;
+            return (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / mark1 * atMark + *(double*)((nint)dialog + 184) - 3.5;
         }
 
-        slope1 = (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / (double)mark1;
-        slope2 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 184)) / (double)mark2;
+        slope1 = (*(double*)((nint)dialog + 192) - *(double*)((nint)dialog + 184)) / mark1;
+        slope2 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 184)) / mark2;
         if (slope1 > slope2)
         {
-            return (double)atMark * slope1 + *(double*)((nint)dialog + 184) - 3.5;
+            return atMark * slope1 + *(double*)((nint)dialog + 184) - 3.5;
         }
 
-        return (double)atMark * slope2 + *(double*)((nint)dialog + 184) - 3.5;
+        return atMark * slope2 + *(double*)((nint)dialog + 184) - 3.5;
     }
 
     /// <summary>
@@ -259,16 +249,16 @@ partial class Module1
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
         {
-            return (double)mark1 * 0.12 + *(double*)((nint)dialog + 184);
+            return mark1 * 0.12 + *(double*)((nint)dialog + 184);
         }
 
         mark2 = *(int*)((nint)dialog + 176);
         if (atMark == mark2)
         {
-            return (double)(mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 192);
+            return (mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 192);
         }
 
-        return (double)(*(int*)((nint)dialog + 180) - mark2) * 0.12 + *(double*)((nint)dialog + 200);
+        return (*(int*)((nint)dialog + 180) - mark2) * 0.12 + *(double*)((nint)dialog + 200);
     }
 
     internal static unsafe uint bjh(CBaseline4MarkStaDlg* dialog, uint station)
@@ -276,7 +266,7 @@ partial class Module1
         // For example, station 0 gives ceil(51.84) = 52, station 1 gives ceil(149.2992) = 150, and
         // station 2 gives ceil(429.98...) = 430. A station above int.MaxValue turns negative on
         // the cast, and bit then returns a reciprocal.
-        return (uint)System.Math.Ceiling(Module1._Pow_int(2.88, (int)station) * 51.84);
+        return (uint)Math.Ceiling(_Pow_int(2.88, (int)station) * 51.84);
     }
 
     internal static unsafe void OnSave(CBaseline4MarkStaDlg* dialog)
@@ -498,7 +488,7 @@ partial class Module1
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
         {
-            return *(double*)((nint)dialog + 192) - (double)atMark * 0.12;
+            return *(double*)((nint)dialog + 192) - atMark * 0.12;
         }
 
         double slope3, slope2, slope1;
@@ -508,36 +498,36 @@ partial class Module1
         int mark2 = *(int*)((nint)dialog + 176);
         if (atMark == mark2)
         {
-            return (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1 * (double)atMark + *(double*)((nint)dialog + 192) - 2.5;
+            return (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / mark1 * atMark + *(double*)((nint)dialog + 192) - 2.5;
         }
 
         int mark3 = *(int*)((nint)dialog + 180);
         if (atMark == mark3)
         {
-            firstSlope = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1;
-            secondSlope = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / (double)mark2;
+            firstSlope = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / mark1;
+            secondSlope = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / mark2;
             if (firstSlope > secondSlope)
             {
-                return (double)atMark * firstSlope + *(double*)((nint)dialog + 192) - 2.5;
+                return atMark * firstSlope + *(double*)((nint)dialog + 192) - 2.5;
             }
 
-            return (double)atMark * secondSlope + *(double*)((nint)dialog + 192) - 2.5;
+            return atMark * secondSlope + *(double*)((nint)dialog + 192) - 2.5;
         }
 
-        slope1 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / (double)mark1;
-        slope2 = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / (double)mark2;
-        slope3 = (*(double*)((nint)dialog + 216) - *(double*)((nint)dialog + 192)) / (double)mark3;
+        slope1 = (*(double*)((nint)dialog + 200) - *(double*)((nint)dialog + 192)) / mark1;
+        slope2 = (*(double*)((nint)dialog + 208) - *(double*)((nint)dialog + 192)) / mark2;
+        slope3 = (*(double*)((nint)dialog + 216) - *(double*)((nint)dialog + 192)) / mark3;
         if (slope1 > slope2 && slope1 > slope3)
         {
-            return (double)atMark * slope1 + *(double*)((nint)dialog + 192) - 2.5;
+            return atMark * slope1 + *(double*)((nint)dialog + 192) - 2.5;
         }
 
         if (slope2 > slope3)
         {
-            return (double)atMark * slope2 + *(double*)((nint)dialog + 192) - 2.5;
+            return atMark * slope2 + *(double*)((nint)dialog + 192) - 2.5;
         }
 
-        return (double)atMark * slope3 + *(double*)((nint)dialog + 192) - 2.5;
+        return atMark * slope3 + *(double*)((nint)dialog + 192) - 2.5;
     }
 
     /// <summary>
@@ -550,28 +540,28 @@ partial class Module1
         int mark1 = *(int*)((nint)dialog + 172);
         if (atMark == mark1)
         {
-            return (double)mark1 * 0.12 + *(double*)((nint)dialog + 192);
+            return mark1 * 0.12 + *(double*)((nint)dialog + 192);
         }
 
         mark2 = *(int*)((nint)dialog + 176);
         if (atMark == mark2)
         {
-            return (double)(mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 200);
+            return (mark2 - mark1) * 0.12 + *(double*)((nint)dialog + 200);
         }
 
         mark3 = *(int*)((nint)dialog + 180);
         if (atMark == mark3)
         {
-            return (double)(mark3 - mark2) * 0.12 + *(double*)((nint)dialog + 208);
+            return (mark3 - mark2) * 0.12 + *(double*)((nint)dialog + 208);
         }
 
-        return (double)(*(int*)((nint)dialog + 184) - mark3) * 0.12 + *(double*)((nint)dialog + 216);
+        return (*(int*)((nint)dialog + 184) - mark3) * 0.12 + *(double*)((nint)dialog + 216);
     }
 
     internal static unsafe uint bkl(CBaseline5MarkStaDlg* dialog, uint station)
     {
         // Same formula as bjh: station 1 gives ceil(2.88 * 51.84) = 150.
-        return (uint)System.Math.Ceiling(Module1._Pow_int(2.88, (int)station) * 51.84);
+        return (uint)Math.Ceiling(_Pow_int(2.88, (int)station) * 51.84);
     }
 
     internal static unsafe void OnSave(CBaseline5MarkStaDlg* dialog)
@@ -586,7 +576,7 @@ partial class Module1
     {
         uint exponent;
         double power, factor;
-        double count = (double)nStations;
+        double count = nStations;
         factor = count;
         exponent = 2u;
         power = 1d;
@@ -614,19 +604,9 @@ partial class Module1
 
     internal static unsafe int GetStationCount(CBaselineArrayObj* array)
     {
-        int count;
         // This reverses the pair count from SetStationCount. Only a size of exactly 6 (four marks) reads as 4;
         // every other size, including 10 and 0, reads as 5.
-        if (*(int*)((nint)array + 8) != 6)
-        {
-            count = 5;
-        }
-        else
-        {
-            count = 4;
-        }
-
-        return count;
+        return *(int*)((nint)array + 8) != 6 ? 5 : 4;
     }
 
     internal static unsafe void Copy(CArray* array, CArray* src)
@@ -708,7 +688,7 @@ partial class Module1
     {
         // The length is written first, then the same count taken from the string's buffer.
         AfxWriteStringLength(ar, (uint)GetLength((ATL.CSimpleStringT*)str), 0);
-        Write(ar, (void*)GetString((ATL.CSimpleStringT*)str), (uint)GetLength((ATL.CSimpleStringT*)str));
+        Write(ar, GetString((ATL.CSimpleStringT*)str), (uint)GetLength((ATL.CSimpleStringT*)str));
         return ar;
     }
 
@@ -743,7 +723,7 @@ partial class Module1
     {
         // The buffer's pointer is stored at its start. When it points just past itself, at offset
         // 4, the data is held inline and must not be passed to free.
-        if (!(*(int*)buffer == (nint)buffer + 4))
+        if (*(int*)buffer != (nint)buffer + 4)
         {
             FreeHeap(buffer);
         }
@@ -757,7 +737,7 @@ partial class Module1
     internal static unsafe void Destruct(ATL.CTempBuffer<sbyte>* buffer)
     {
         // Same inline check as the other Destruct: a pointer to offset 4 of the buffer itself is never freed.
-        if (!(*(int*)buffer == (nint)buffer + 4))
+        if (*(int*)buffer != (nint)buffer + 4)
         {
             FreeHeap(buffer);
         }
@@ -839,7 +819,7 @@ partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor(&CObject_delete, (void*)memory);
+                ___CxxCallUnwindDelDtor(&CObject_delete, memory);
             }
         }
 
@@ -853,12 +833,12 @@ partial class Module1
 
     internal static unsafe void CBaselineElement_ClassInit()
     {
-        AfxClassInit(Module1.CBaselineElement_GetThisClass());
+        AfxClassInit(CBaselineElement_GetThisClass());
     }
 
     internal static unsafe CArchive* Load(CArchive* ar, CBaselineElement** pOb)
     {
-        *pOb = (CBaselineElement*)ReadObject(ar, Module1.CBaselineElement_GetThisClass());
+        *pOb = (CBaselineElement*)ReadObject(ar, CBaselineElement_GetThisClass());
         return ar;
     }
 
@@ -947,12 +927,12 @@ partial class Module1
         // Returns sqrt(d² - (a - b)²), where d is at offset 32 and a, b are at offsets 16 and 24.
         // With d = 5 and a - b = 3 the result is 4. When |a - b| exceeds d the argument is
         // negative and the result is NaN.
-        return System.Math.Sqrt(distanceSquared - offsetSquared);
+        return Math.Sqrt(distanceSquared - offsetSquared);
     }
 
     internal static unsafe void CObject_delete(void* p)
     {
-        Module1.delete(p);
+        delete(p);
     }
 
     internal static unsafe bool Equal(ATL.CStringT* str1, sbyte* psz2)
@@ -965,17 +945,7 @@ partial class Module1
     /// </summary>
     internal static unsafe bool NotEqual(ATL.CStringT* str1, ATL.CStringT* str2)
     {
-        int result;
-        if (Compare(str1, GetString((ATL.CSimpleStringT*)str2)) == 0)
-        {
-            result = 0;
-        }
-        else
-        {
-            result = 1;
-        }
-
-        return result != 0;
+        return Compare(str1, GetString((ATL.CSimpleStringT*)str2)) != 0;
     }
 
     internal static unsafe int CompareElements(ATL.CStringT* pElement1, sbyte** pElement2)
@@ -986,8 +956,7 @@ partial class Module1
             AfxThrowInvalidArgException();
         }
 
-        sbyte* psz2 = *pElement2;
-        return Compare(pElement1, psz2) == 0 ? 1 : 0;
+        return Compare(pElement1, *pElement2) == 0 ? 1 : 0;
     }
 
     internal static unsafe int CreateDirectory(sbyte* lpPathName, _SECURITY_ATTRIBUTES* lpSecurityAttributes)
