@@ -6,8 +6,6 @@ using Xunit;
 
 public unsafe class Module1Tests
 {
-    private const uint WM_COMMAND = 0x111;
-
     private static T* Alloc<T>() where T : unmanaged
     {
         return (T*)Module1.@new((uint)sizeof(T));
@@ -63,23 +61,23 @@ public unsafe class Module1Tests
     public void Geometry4ChecksRangesAndErrorsOnlyForButton8()
     {
         CBaseline4MarkGeomDlg* dialog = Geometry4("42.25", "0.003");
-        Module1.SendMessage((CWnd*)dialog, WM_COMMAND, 8, 0);
+        Module1.SendMessage((CWnd*)dialog, Module1.WM_COMMAND, 8, 0);
         Assert.Equal(8, Module1.GetEndCode(Handle(dialog)));
         Assert.Equal(42.25, *(double*)((nint)dialog + 152));
         Assert.Equal(0.003, *(double*)((nint)dialog + 200));
         Assert.Equal(100, Module1.UpperBound(dialog, 23));
 
         dialog = Geometry4("142", "0.003");
-        Module1.SendMessage((CWnd*)dialog, WM_COMMAND, 8, 0);
+        Module1.SendMessage((CWnd*)dialog, Module1.WM_COMMAND, 8, 0);
         Assert.Equal(-1, Module1.GetEndCode(Handle(dialog)));
         Assert.Equal(0, Module1.UpdateData((CWnd*)dialog, 1));
 
         dialog = Geometry4("42", "0");
-        Module1.SendMessage((CWnd*)dialog, WM_COMMAND, 8, 0);
+        Module1.SendMessage((CWnd*)dialog, Module1.WM_COMMAND, 8, 0);
         Assert.Equal(-1, Module1.GetEndCode(Handle(dialog)));
 
         dialog = Geometry4("142", "0");
-        Module1.SendMessage((CWnd*)dialog, WM_COMMAND, 7, 0);
+        Module1.SendMessage((CWnd*)dialog, Module1.WM_COMMAND, 7, 0);
         Assert.Equal(7, Module1.GetEndCode(Handle(dialog)));
         Assert.Equal(142, *(double*)((nint)dialog + 152));
     }
@@ -98,7 +96,7 @@ public unsafe class Module1Tests
         Module1.OnSaveValidated(dialog);
         Assert.Equal(-1, Module1.GetEndCode(window));
         Type(window, new[] { 1050 }, "30");
-        Module1.SendMessage((CWnd*)dialog, WM_COMMAND, 8, 0);
+        Module1.SendMessage((CWnd*)dialog, Module1.WM_COMMAND, 8, 0);
         Assert.Equal(8, Module1.GetEndCode(window));
         Assert.Equal(15, *(double*)((nint)dialog + 216));
         Assert.Equal(30, Module1.UpperBound(dialog, 24));
@@ -122,7 +120,7 @@ public unsafe class Module1Tests
         Assert.Equal(132.4, Module1.UpperLimit(four, 99), 9);
         Assert.Equal(new uint[] { 52, 150, 430 }, new[] { Module1.bjh(four, 0), Module1.bjh(four, 1), Module1.bjh(four, 2) });
         Module1.Create((CDialog*)four, 104u, null);
-        Module1.SendMessage((CWnd*)four, WM_COMMAND, 3, 0);
+        Module1.SendMessage((CWnd*)four, Module1.WM_COMMAND, 3, 0);
         Assert.Equal(3, Module1.GetEndCode(Handle(four)));
 
         CBaseline5MarkStaDlg* five = Module1.Construct(Alloc<CBaseline5MarkStaDlg>());

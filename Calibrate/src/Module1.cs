@@ -265,7 +265,7 @@ partial class Module1
     {
         // For example, station 0 gives ceil(51.84) = 52, station 1 gives ceil(149.2992) = 150, and
         // station 2 gives ceil(429.98...) = 430. A station above int.MaxValue turns negative on
-        // the cast, and bit then returns a reciprocal.
+        // the cast, and _Pow_int then returns a reciprocal.
         return (uint)Math.Ceiling(_Pow_int(2.88, (int)station) * 51.84);
     }
 

@@ -12,7 +12,7 @@ using System.Text;
 
 partial class Module1
 {
-    private const uint WM_COMMAND = 0x111;
+    internal const uint WM_COMMAND = 0x111;
 
     private sealed class Wnd
     {
